@@ -171,8 +171,8 @@ namespace Norberex.VideoTrimmer.Forms
 
 
         public static readonly BindableProperty MaxVideoDurationProperty = BindableProperty.Create(nameof(MaxVideoDuration), typeof(TimeSpan?), typeof(TrimControl), null, BindingMode.TwoWay, propertyChanged: MaxVideoDurationChanged);
-        public static readonly BindableProperty StartProperty = BindableProperty.Create(nameof(Start), typeof(TimeSpan), typeof(TrimControl), TimeSpan.Zero, BindingMode.OneWay);
-        public static readonly BindableProperty EndProperty = BindableProperty.Create(nameof(End), typeof(TimeSpan), typeof(TrimControl), TimeSpan.Zero, BindingMode.OneWay);
+        public static readonly BindableProperty StartProperty = BindableProperty.Create(nameof(Start), typeof(TimeSpan), typeof(TrimControl), TimeSpan.Zero, BindingMode.TwoWay);
+        public static readonly BindableProperty EndProperty = BindableProperty.Create(nameof(End), typeof(TimeSpan), typeof(TrimControl), TimeSpan.Zero, BindingMode.TwoWay);
         public static readonly BindableProperty SlideHeightRequestProperty = BindableProperty.Create(nameof(SlideHeightRequest), typeof(double), typeof(TrimControl), null, BindingMode.TwoWay, propertyChanged: SlideHeightRequestChanged);
         public static readonly BindableProperty SliderColorProperty = BindableProperty.Create(nameof(SliderColor), typeof(Color), typeof(TrimControl), default(Color), BindingMode.TwoWay);
         public static readonly BindableProperty SliderIconProperty = BindableProperty.Create(nameof(SliderIconColor), typeof(Color), typeof(TrimControl), default(Color), BindingMode.TwoWay);
@@ -388,7 +388,7 @@ namespace Norberex.VideoTrimmer.Forms
             }
         }
 
-        void Current_PositionChanged(object sender, PositionChangedEventArgs e)
+        void Current_PositionChanged(object sender, MediaManager.Playback.PositionChangedEventArgs e)
         {
             Console.WriteLine(CrossMediaManager.Current.State);
             if (CrossMediaManager.Current.State == MediaPlayerState.Playing)

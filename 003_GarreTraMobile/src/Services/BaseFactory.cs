@@ -12,7 +12,7 @@ namespace GarreTra.Mobile.Services
 #else
             string url = "https://app.clipportal.example/v1/";
 #endif
-            return url;
+            return System.Environment.GetEnvironmentVariable("GARRETRA_API_URL") is string setting && setting.Length > 0 ? setting : url;
         }
 
         public static string GetApiKey()

@@ -144,7 +144,7 @@ namespace GarreTra.Mobile.Services
                     {
                         Settings.ClearAllData();
                         await _pageDialogService.DisplayAlertAsync("Login Expired", "Your authentication with our server is expired, please login in again.", "Ok");
-                        var result = await _navigationService.NavigateAsync($"GarreTra.Mobile:///{nameof(NavigationPage)}/{nameof(Views.Login.LoginPage)}");
+                        var result = await _navigationService.NavigateAsync($"GarreTra.Mobile:///{nameof(NavigationPage)}/{nameof(Views.Onboarding.LoginPage)}");
                         if (!result.Success)
                             Console.WriteLine(result.Exception);
                     });

@@ -291,9 +291,9 @@ namespace GarreTra.Mobile.ViewModels
                 {
                     var (temp, ct) =
                          await new HttpTaskHandler()
-                        .SetPolicy(exceptionPolicy: new
-                            ExceptionPolicy(exception: typeof(InternetException),
-                            retryAction: RetryAction.No_Retry, displayAlert: false, displayMessage: true))
+                        .SetPolicy(policy: new
+                            ExceptionPolicy(type: typeof(InternetException),
+                            retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
                         .Process(async () => Device.RuntimePlatform == "iOS" ? await _pushService.Register("IOS", token, endpointarn) : await _pushService.Register("Android", token, endpointarn));
                     Response = ct;
                     if (temp.Data != null)
@@ -321,9 +321,9 @@ namespace GarreTra.Mobile.ViewModels
         {
 
             var (temp, ct) = await new HttpTaskHandler()
-             .SetPolicy(exceptionPolicy: new
-                            ExceptionPolicy(exception: typeof(InternetException),
-                            retryAction: RetryAction.No_Retry, displayAlert: false, displayMessage: true))
+             .SetPolicy(policy: new
+                            ExceptionPolicy(type: typeof(InternetException),
+                            retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
              .Process(async () => await _appService.GetLatestVersion(platform));
             var baseModel = temp;
             Response = ct;
@@ -389,9 +389,9 @@ namespace GarreTra.Mobile.ViewModels
                 IsBusy = true;
 
                 var (temp, ct) = await new HttpTaskHandler()
-                    .SetPolicy(exceptionPolicy: new
-                            ExceptionPolicy(exception: typeof(InternetException),
-                            retryAction: RetryAction.No_Retry, displayAlert: false, displayMessage: true))
+                    .SetPolicy(policy: new
+                            ExceptionPolicy(type: typeof(InternetException),
+                            retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
                     .Process(async () => await _videoService.ListHomeVideos(start, limit));
                 var baseModel = temp;
                 Response = ct;

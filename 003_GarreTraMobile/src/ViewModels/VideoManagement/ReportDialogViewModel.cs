@@ -74,7 +74,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                     Console.WriteLine(res.Exception);
                 }
             });
-            LoadReasons = new AsyncCommand(LoadReportReasons, onError: LoadReasonFailed);
+            LoadReasons = new AsyncCommand(LoadReportReasons, onException: LoadReasonFailed);
         }
 
         private void LoadReasonFailed(Exception obj)

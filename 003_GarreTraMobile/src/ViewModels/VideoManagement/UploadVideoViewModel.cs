@@ -176,7 +176,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             // Fixed cache file name, deleted after upload, so repeated uploads overwrite the same
             // file.
             var path =Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory,"thumbnail.png");
-            var (response, error) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException),RetryAction.Delayed_Retry,defaultBehaviour:true))
+            var (response, error) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException),RetryAction.Delayed_Retry))
                 .Process(() => _fileService.GetCdnSignedUrl(path));
 
             Response = error;
@@ -197,7 +197,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                     stream.CopyTo(fs);
                     fs.Close();
 
-                    await _fileService.UploadFile(response.Data.Url.AbsoluteUri, path,response.Data.Headers);
+                    await _fileService.UploadFile(response.Data.Url.AbsoluteUri, path,response.Data.Headers, null);
 
                     File.Delete(path);
                     videoModel.Image = response.Data.DownloadUrl.AbsoluteUri;
@@ -284,7 +284,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             
             
             // No automatic retry here; a failed request is offered as a retry in a dialog instead.
-            var (response, error) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, true, defaultBehaviour:true))
+            var (response, error) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, true))
                 .Process(() => _fileService.GetCdnSignedUrl(Path.GetFileName(filePath)));
 
             Response = error;
@@ -393,8 +393,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
 
             _userDialogs.ShowLoading(AppResources.submissionloading);
             
-            // Uses the handler's default retry for internet errors.
-            var (videoResponse,error) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException),defaultBehaviour:true))
+            // Uses the handler's default for internet errors: no retry.
+            var (videoResponse,error) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException),RetryAction.No_Retry))
                 .Process(()=>_videoService.SubmitAVideo(videoModel));
 
             Response = error;

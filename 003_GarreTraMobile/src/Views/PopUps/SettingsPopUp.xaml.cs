@@ -4,7 +4,6 @@ namespace GarreTra.Mobile.Views.PopUps
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    [XamlFilePath("Views/PopUps/SettingsPopUp.xaml")]
     [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
     public partial class SettingsPopUp : ContentView
     {

@@ -12,7 +12,7 @@ namespace GarreTra.Mobile.Views.PopUps
         /// </summary>
         public static readonly BindableProperty ShouldShowReportProperty =
             BindableProperty.Create(
-                nameof(SharePopup),
+                nameof(ShouldShowReport),
                 typeof(bool),
                 typeof(SharePopup),
                 true,

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 namespace GarreTra.Mobile.Views.VideoManagement
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/VideoManagement/InstructionDialog.xaml")]
     public partial class InstructionDialog : PopupPage
     {
         /// <summary>

@@ -57,7 +57,7 @@ namespace GarreTra.Mobile.Views.VideoManagement
             }
         }
 
-        void Current_PositionChanged(object sender, PositionChangedEventArgs e)
+        void Current_PositionChanged(object sender, MediaManager.Playback.PositionChangedEventArgs e)
         {
             var currentVideoViewModel = (VideoViewModel)BindingContext;
 

@@ -1,0 +1,114 @@
+// Stand-in for AsyncAwaitBestPractices.MVVM (commands library): commands that run a Task; ICommand.Execute
+// starts ExecuteAsync without awaiting it and routes an exception to onException.
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace AsyncAwaitBestPractices.MVVM
+{
+    /// <summary>
+    /// A command whose work is a Task.
+    /// </summary>
+    public interface IAsyncCommand : ICommand
+    {
+        Task ExecuteAsync();
+    }
+
+    /// <summary>
+    /// A command whose work is a Task that takes a parameter.
+    /// </summary>
+    public interface IAsyncCommand<T> : ICommand
+    {
+        Task ExecuteAsync(T parameter);
+    }
+
+    /// <summary>
+    /// Shared part: CanExecute and the fire-and-forget start of the work.
+    /// </summary>
+    public abstract class BaseAsyncCommand : ICommand
+    {
+        readonly Func<object, bool> _canExecute;
+        readonly Action<Exception> _onException;
+        readonly bool _continueOnCapturedContext;
+
+        protected BaseAsyncCommand(Func<object, bool> canExecute, Action<Exception> onException, bool continueOnCapturedContext)
+        {
+            _canExecute = canExecute;
+            _onException = onException;
+            _continueOnCapturedContext = continueOnCapturedContext;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
+
+        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+
+        void ICommand.Execute(object parameter) => Run(parameter).SafeFireAndForget(_onException, _continueOnCapturedContext);
+
+        async Task Run(object parameter) => await Start(parameter).ConfigureAwait(_continueOnCapturedContext);
+
+        /// <summary>
+        /// Starts the work for an ICommand.Execute call.
+        /// </summary>
+        protected abstract Task Start(object parameter);
+    }
+
+    /// <summary>
+    /// An ICommand that runs Func&lt;Task&gt;.
+    /// </summary>
+    public class AsyncCommand : BaseAsyncCommand, IAsyncCommand
+    {
+        readonly Func<Task> _execute;
+
+        public AsyncCommand(Func<Task> execute, Func<object, bool> canExecute = null, Action<Exception> onException = null, bool continueOnCapturedContext = false)
+            : base(canExecute, onException, continueOnCapturedContext)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public Task ExecuteAsync() => _execute();
+
+        protected override Task Start(object parameter) => ExecuteAsync();
+    }
+
+    /// <summary>
+    /// An ICommand that runs Func&lt;T, Task&gt; with the command parameter.
+    /// </summary>
+    public class AsyncCommand<T> : BaseAsyncCommand, IAsyncCommand<T>
+    {
+        readonly Func<T, Task> _execute;
+
+        public AsyncCommand(Func<T, Task> execute, Func<object, bool> canExecute = null, Action<Exception> onException = null, bool continueOnCapturedContext = false)
+            : base(canExecute, onException, continueOnCapturedContext)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        }
+
+        public Task ExecuteAsync(T parameter) => _execute(parameter);
+
+        protected override Task Start(object parameter)
+        {
+            if (parameter is T value)
+            {
+                return ExecuteAsync(value);
+            }
+            if (parameter == null && default(T) == null)
+            {
+                return ExecuteAsync(default);
+            }
+            throw new InvalidCommandParameterException(typeof(T), parameter?.GetType());
+        }
+    }
+
+    /// <summary>
+    /// Thrown when a command gets a parameter of the wrong type.
+    /// </summary>
+    public class InvalidCommandParameterException : Exception
+    {
+        public InvalidCommandParameterException(Type expected, Type actual)
+            : base($"Invalid type for parameter. Expected type {expected}, but received type {actual}")
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for CSharpForMarkup (extension methods for building Xamarin.Forms views in C#): the Bind
+// extension TrimControl uses to bind a property of a view it builds to one of its own properties.
+using Xamarin.Forms;
+
+namespace CSharpForMarkup
+{
+    public static class BindableObjectExtensions
+    {
+        /// <summary>
+        /// Binds targetProperty of bindable to path (on source, or on the BindingContext when source is null)
+        /// and returns bindable, so calls chain inside object and collection initializers.
+        /// </summary>
+        public static TBindable Bind<TBindable>(this TBindable bindable, BindableProperty targetProperty,
+            string path = ".", BindingMode mode = BindingMode.Default, IValueConverter converter = null,
+            object converterParameter = null, string stringFormat = null, object source = null)
+            where TBindable : BindableObject
+        {
+            bindable.SetBinding(targetProperty, new Binding(path, mode, converter, converterParameter, stringFormat, source));
+            return bindable;
+        }
+    }
+}
