@@ -339,6 +339,13 @@ namespace AndroidDevice
                     Console.WriteLine("  " + line);
                 }
             }
+            lock (_gate)
+            {
+                foreach (var dialog in _dialogs)
+                {
+                    Console.WriteLine(dialog is AlertArguments alert ? $"  alert: {alert.Title} | {alert.Message}" : $"  sheet: {((ActionSheetArguments)dialog).Title}");
+                }
+            }
         }
 
         static string Describe(Node node)

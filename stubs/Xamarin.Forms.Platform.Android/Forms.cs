@@ -109,7 +109,7 @@ namespace Xamarin.Forms
             return response.IsSuccessStatusCode ? await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false) : null;
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("This device keeps no isolated storage.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine($"url: {uri}");
 
@@ -173,6 +173,32 @@ namespace Xamarin.Forms
         public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 2340 / ScalingFactor);
 
         public override double ScalingFactor => 2.75;
+    }
+
+    /// <summary>
+    /// The app's private files (Xamarin.Forms keeps its image cache there), in the temp folder.
+    /// </summary>
+    sealed class AppStorage : IIsolatedStorageFile
+    {
+        static readonly string _root = Path.Combine(Path.GetTempPath(), "garretra-app-storage");
+
+        static string Full(string path) => Path.Combine(_root, path.TrimStart('/'));
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
     }
 
     sealed class AndroidSystemResources : ISystemResourcesProvider

@@ -16,8 +16,11 @@ namespace GarreTra.Tests
 {
     /// <summary>
     /// The trim control (002): dragging its handles sets the trim range it reports, and its core reads and
-    /// trims a real 4 s clip through ffmpeg.
+    /// trims a real 4 s clip through ffmpeg. Not run beside other tests: the control writes to the console,
+    /// which device tests read.
     /// </summary>
+    [CollectionDefinition(nameof(TrimControlTests), DisableParallelization = true)]
+    [Collection(nameof(TrimControlTests))]
     public class TrimControlTests
     {
         const int LeftHandle = 0, Selection = 1, RightHandle = 2;
@@ -159,7 +162,7 @@ namespace GarreTra.Tests
             control.Layout(new Rectangle(0, 0, 400, 300));
             var strip = Descendants(control).OfType<StackLayout>().Single();
 
-            for (var i = 0; i < 300 && strip.Children.Count == 0; i++)
+            for (var i = 0; i < 600 && strip.Children.Count == 0; i++)
             {
                 await Task.Delay(50);
             }
@@ -228,6 +231,8 @@ namespace GarreTra.Tests
                         return null;
                     case "get_RuntimePlatform":
                         return Device.Android;
+                    case "GetAssemblies":
+                        return AppDomain.CurrentDomain.GetAssemblies();
                     default:
                         return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
                 }

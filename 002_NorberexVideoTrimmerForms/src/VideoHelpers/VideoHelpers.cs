@@ -67,26 +67,25 @@ namespace Norberex.VideoTrimmer
             var width = video.Resolution.Width / 2 * 2;
             var height = video.Resolution.Height / 2 * 2;
 
-            var processor = FFMpegArguments
-                .FromFileInput(source, true, o => o.WithStartTime(start))
-                .OutputToFile(destination, true, o => o
-                    .WithDuration(length)
-                    .WithVideoCodec(VideoCodec.LibX264)
-                    .WithVideoFilters(f => f.Scale(width, height))
-                    .WithFrameRate(video.FrameRate)
-                    .WithGopSize((int)Math.Round(video.FrameRate * video.KeyFrameInterval))
-                    .WithVideoBitrate((int)(video.BitRate / 1000))
-                    .WithCustomArgument("-pix_fmt yuv420p")
-                    .WithAudioCodec(AudioCodec.Aac)
-                    .WithAudioChannels(audio.Channels)
-                    .WithAudioBitrate(audio.BitRate / 1000)
-                    .WithFastStart())
-                .NotifyOnProgress(done => progress?.Report((float)Math.Min(1, done.TotalMilliseconds / length.TotalMilliseconds)))
-                .CancellableThrough(token);
-
             try
             {
-                await processor.ProcessAsynchronously();
+                await FFMpegArguments
+                    .FromFileInput(source, true, o => o.WithStartTime(start))
+                    .OutputToFile(destination, true, o => o
+                        .WithDuration(length)
+                        .WithVideoCodec(VideoCodec.LibX264)
+                        .WithVideoFilters(f => f.Scale(width, height))
+                        .WithFrameRate(video.FrameRate)
+                        .WithGopSize((int)Math.Round(video.FrameRate * video.KeyFrameInterval))
+                        .WithVideoBitrate((int)(video.BitRate / 1000))
+                        .WithCustomArgument("-pix_fmt yuv420p")
+                        .WithAudioCodec(AudioCodec.Aac)
+                        .WithAudioChannels(audio.Channels)
+                        .WithAudioBitrate(audio.BitRate / 1000)
+                        .WithFastStart())
+                    .NotifyOnProgress(done => progress?.Report((float)Math.Min(1, done.TotalMilliseconds / length.TotalMilliseconds)))
+                    .CancellableThrough(token)
+                    .ProcessAsynchronously();
             }
             catch (Exception) when (token.IsCancellationRequested)
             {
