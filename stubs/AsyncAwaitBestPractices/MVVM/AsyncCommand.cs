@@ -38,20 +38,28 @@ namespace AsyncAwaitBestPractices.MVVM
             _continueOnCapturedContext = continueOnCapturedContext;
         }
 
-        public event EventHandler CanExecuteChanged;
+        /// <summary>
+        /// Never raised: no caller changes what CanExecute answers.
+        /// </summary>
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
 
         public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
 
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-
-        void ICommand.Execute(object parameter) => Run(parameter).SafeFireAndForget(_onException, _continueOnCapturedContext);
-
-        async Task Run(object parameter) => await Start(parameter).ConfigureAwait(_continueOnCapturedContext);
+        void ICommand.Execute(object parameter) => Start(parameter).SafeFireAndForget(_onException, _continueOnCapturedContext);
 
         /// <summary>
-        /// Starts the work for an ICommand.Execute call.
+        /// Starts the work for an ICommand.Execute call (a parameter of the wrong type throws here).
         /// </summary>
         protected abstract Task Start(object parameter);
+
+        /// <summary>
+        /// Runs the work so that even an exception thrown before its first await ends up in the task.
+        /// </summary>
+        protected static async Task Run(Func<Task> work) => await work().ConfigureAwait(false);
     }
 
     /// <summary>
@@ -69,7 +77,7 @@ namespace AsyncAwaitBestPractices.MVVM
 
         public Task ExecuteAsync() => _execute();
 
-        protected override Task Start(object parameter) => ExecuteAsync();
+        protected override Task Start(object parameter) => Run(ExecuteAsync);
     }
 
     /// <summary>
@@ -91,11 +99,11 @@ namespace AsyncAwaitBestPractices.MVVM
         {
             if (parameter is T value)
             {
-                return ExecuteAsync(value);
+                return Run(() => ExecuteAsync(value));
             }
             if (parameter == null && default(T) == null)
             {
-                return ExecuteAsync(default);
+                return Run(() => ExecuteAsync(default));
             }
             throw new InvalidCommandParameterException(typeof(T), parameter?.GetType());
         }

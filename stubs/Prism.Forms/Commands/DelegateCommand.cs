@@ -27,9 +27,7 @@ namespace Prism.Commands
 
         public void Execute() => _executeMethod();
 
-        public bool CanExecute() => true;
-
-        bool ICommand.CanExecute(object parameter) => CanExecute();
+        bool ICommand.CanExecute(object parameter) => true;
 
         void ICommand.Execute(object parameter) => Execute();
     }
@@ -56,8 +54,6 @@ namespace Prism.Commands
         }
 
         public void Execute(T parameter) => _executeMethod(parameter);
-
-        public bool CanExecute(T parameter) => true;
 
         bool ICommand.CanExecute(object parameter) => true;
 

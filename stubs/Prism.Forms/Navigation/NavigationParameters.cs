@@ -23,8 +23,6 @@ namespace Prism.Navigation
     {
         int Count { get; }
 
-        IEnumerable<string> Keys { get; }
-
         object this[string key] { get; }
 
         void Add(string key, object value);
@@ -46,8 +44,6 @@ namespace Prism.Navigation
         internal NavigationMode Mode { get; set; } = NavigationMode.New;
 
         public int Count => _entries.Count;
-
-        public IEnumerable<string> Keys => _entries.Select(e => e.Key);
 
         /// <summary>
         /// The value of the key, or null when it is missing.
