@@ -58,7 +58,6 @@ namespace GarreTra.Mobile
             containerRegistry.RegisterForNavigation<AllSetPage>();
             containerRegistry.RegisterForNavigation<HomePage>();
             containerRegistry.RegisterForNavigation<ChallengeTab, ChallengesTabViewModel>();
-            //TMP containerRegistry.RegisterForNavigation<ProfilePage>();
             containerRegistry.RegisterForNavigation<UpdateInfo>();
             containerRegistry.RegisterForNavigation<UpdatePassword>();
             containerRegistry.RegisterForNavigation<AddVideo>();
