@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using GarreTra.Mobile.Helpers;
+using GarreTra.Mobile.Models;
 using GarreTra.Mobile.Services;
 using GarreTra.Mobile.Services.APIServices;
 using GarreTra.Mobile.Services.APIServices.Interfaces;
@@ -11,9 +16,12 @@ using GarreTra.Mobile.Views.Onboarding;
 using GarreTra.Mobile.Views.Profile;
 using GarreTra.Mobile.Views.VideoManagement;
 using Norberex.RestClient.Interfaces;
+using Newtonsoft.Json;
 using Norberex.RestClient.Services;
+using Plugin.PushNotification;
 using Prism;
 using Prism.Ioc;
+using Prism.Navigation;
 using Xamarin.Forms;
 
 namespace GarreTra.Mobile
@@ -29,7 +37,52 @@ namespace GarreTra.Mobile
 
         protected override async void OnInitialized()
         {
+            // One listener, for the App the activity loaded last.
+            CrossPushNotification.Current.OnNotificationOpened -= NotificationOpened;
+            CrossPushNotification.Current.OnNotificationOpened += NotificationOpened;
             await NavigationService.NavigateAsync(AccountHelper.IsLoggedIn() ? "NavigationPage/HomePage" : "NavigationPage/PreLoginPage");
+        }
+
+        /// <summary>
+        /// A shared video link opens the feed with that video on top; VideoView goes back to the feed when the link
+        /// names no video.
+        /// </summary>
+        protected override async void OnAppLinkRequestReceived(Uri uri)
+        {
+            base.OnAppLinkRequestReceived(uri);
+            await OpenVideoLink(uri.ToString());
+        }
+
+        Task<INavigationResult> OpenVideoLink(string link) =>
+            NavigationService.NavigateAsync("GarreTra.Mobile:///NavigationPage/HomePage/VideoView", new NavigationParameters { { "mode", "deeplink" }, { "link", link } });
+
+        /// <summary>
+        /// An opened push notification: its "action" (PushNotificationActions) picks the page; its "parameters" (a
+        /// JSON list of ActionParameterModel) carry the values, such as the video's "link".
+        /// </summary>
+        static async void NotificationOpened(object sender, PushNotificationResponseEventArgs e)
+        {
+            var app = (App)Current;
+            var action = e.Data.TryGetValue("action", out var value) ? value?.ToString() : null;
+            var parameters = e.Data.TryGetValue("parameters", out value) && value != null
+                ? JsonConvert.DeserializeObject<List<ActionParameterModel>>(value.ToString())
+                : new List<ActionParameterModel>();
+            if (action == PushNotificationActions.VIDEO)
+            {
+                await app.OpenVideoLink(parameters.FirstOrDefault(p => p.ParameterName == "link")?.Value);
+            }
+            else if (action == PushNotificationActions.WINNERS)
+            {
+                await app.NavigationService.NavigateAsync("GarreTra.Mobile:///NavigationPage/HomePage/ChallengeTab", new NavigationParameters { { "mode", "winners" } });
+            }
+            else if (action == PushNotificationActions.PROFILE || action == PushNotificationActions.APPROVAL)
+            {
+                await app.NavigationService.NavigateAsync("GarreTra.Mobile:///NavigationPage/HomePage/ProfilePage");
+            }
+            else if (action == PushNotificationActions.HOME)
+            {
+                await app.NavigationService.NavigateAsync("GarreTra.Mobile:///NavigationPage/HomePage");
+            }
         }
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
@@ -58,6 +111,7 @@ namespace GarreTra.Mobile
             containerRegistry.RegisterForNavigation<AllSetPage>();
             containerRegistry.RegisterForNavigation<HomePage>();
             containerRegistry.RegisterForNavigation<ChallengeTab, ChallengesTabViewModel>();
+            containerRegistry.RegisterForNavigation<ProfilePage>();
             containerRegistry.RegisterForNavigation<UpdateInfo>();
             containerRegistry.RegisterForNavigation<UpdatePassword>();
             containerRegistry.RegisterForNavigation<AddVideo>();

@@ -89,6 +89,8 @@ namespace AndroidDevice
                     case "date": OnMain(() => Date(args)); break;
                     case "answer": OnMain(() => Answer(args)); break;
                     case "back": OnMain(Back); break;
+                    case "swipe": OnMain(() => Swipe(args == "down")); break;
+                    case "drag": OnMain(() => Drag(args)); break;
                     case "stage": Plugin.Media.DeviceGallery.StagedFile = args.Length == 0 ? null : Path.GetFullPath(args); break;
                     case "open": OnMain(() => Xamarin.Forms.Application.Current.SendOnAppLinkRequestReceived(new Uri(args))); break;
                     case "notify": OnMain(() => Plugin.PushNotification.DevicePush.Open(Notification(args))); break;
@@ -179,15 +181,16 @@ namespace AndroidDevice
             Console.WriteLine(line);
         }
 
+        /// <summary>
+        /// "ACTION [name=value]...": the notification's data holds "action" and "parameters", a JSON list of
+        /// {"ParameterName", "Value"} pairs (the app's ActionParameterModel).
+        /// </summary>
         static IDictionary<string, object> Notification(string args)
         {
             var words = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var data = new Dictionary<string, object> { ["action"] = words.FirstOrDefault() };
-            foreach (var pair in words.Skip(1).Select(w => w.Split('=', 2)))
-            {
-                data[pair[0]] = pair.Length > 1 ? pair[1] : "";
-            }
-            return data;
+            var parameters = words.Skip(1).Select(w => w.Split('=', 2))
+                .Select(p => new Dictionary<string, string> { ["ParameterName"] = p[0], ["Value"] = p.Length > 1 ? p[1] : "" });
+            return new Dictionary<string, object> { ["action"] = words.FirstOrDefault(), ["parameters"] = System.Text.Json.JsonSerializer.Serialize(parameters) };
         }
 
         /// <summary>
@@ -313,7 +316,17 @@ namespace AndroidDevice
             }
         }
 
-        static string Name(Element element) => element?.StyleId;
+        static string Name(Element element) => element?.StyleId ?? ImageName(element);
+
+        /// <summary>
+        /// An image or video view without x:Name is known by its file name: "crown" for ".../Svg.crown.svg?assembly=...".
+        /// </summary>
+        static string ImageName(Element element)
+        {
+            var source = element is Layout ? null : element?.GetType().GetProperty("Source")?.GetValue(element);
+            var file = (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri.OriginalString.Split('?')[0] ?? source as string;
+            return file == null ? null : Path.GetFileNameWithoutExtension(file).Split('.').Last();
+        }
 
         static string TextOf(Node node)
         {
@@ -357,9 +370,10 @@ namespace AndroidDevice
                 case Label label: return string.IsNullOrWhiteSpace(TextOf(node)) ? null : $"label: {TextOf(node)}";
                 case Entry entry: return $"entry: {Name(entry)} | {entry.Placeholder} | {(entry.IsPassword ? new string('•', entry.Text?.Length ?? 0) : entry.Text)}";
                 case Editor editor: return $"entry: {Name(editor)} | {editor.Placeholder} | {editor.Text}";
-                case Picker picker: return $"picker: {Name(picker)} | {picker.Title} | {picker.SelectedItem}";
+                case Picker picker: return $"picker: {Name(picker)} | {picker.Title} | {(picker.SelectedIndex < 0 ? null : picker.Items[picker.SelectedIndex])}";
                 case DatePicker date: return $"date: {Name(date)} | {date.Date:yyyy-MM-dd}";
                 case CheckBox check: return $"check: {Name(check)} | {(check.IsChecked ? "on" : "off")}";
+                case View view when view.GestureRecognizers.Count > 0 && ImageName(view) != null: return $"image: {ImageName(view)}";
                 default: return null;
             }
         }
@@ -490,6 +504,62 @@ namespace AndroidDevice
                 }
             }
             Console.WriteLine($"answer: no dialog shows \"{button}\"");
+        }
+
+        /// <summary>
+        /// Swipe up: a carousel moves to its next item, else the list scrolls to its end. Swipe down: a carousel
+        /// moves back, else the page is pulled to refresh. The list is told when few items remain, as its renderer does.
+        /// </summary>
+        static void Swipe(bool down)
+        {
+            var elements = Visible().Select(n => n.Element).ToList();
+            var list = elements.OfType<ItemsView>().FirstOrDefault(v => v is CarouselView) ?? elements.OfType<ItemsView>().FirstOrDefault();
+            var items = (list?.ItemsSource ?? Array.Empty<object>()).Cast<object>().ToList();
+            var index = items.Count - 1;
+            if (list is CarouselView carousel && items.Count > 0)
+            {
+                var at = items.IndexOf(carousel.CurrentItem);
+                index = Math.Clamp((at < 0 ? carousel.Position : at) + (down ? -1 : 1), 0, items.Count - 1);
+                ((IElementController)carousel).SetValueFromRenderer(CarouselView.CurrentItemProperty, items[index]);
+                ((IElementController)carousel).SetValueFromRenderer(CarouselView.PositionProperty, index);
+            }
+            else if (down)
+            {
+                var refresh = elements.OfType<RefreshView>().FirstOrDefault(r => r.IsEnabled);
+                if (refresh != null)
+                {
+                    refresh.IsRefreshing = true;
+                }
+                return;
+            }
+            if (!down && list != null && list.RemainingItemsThreshold >= 0 && items.Count - 1 - index <= list.RemainingItemsThreshold)
+            {
+                list.SendRemainingItemsThresholdReached();
+            }
+        }
+
+        /// <summary>
+        /// "drag &lt;text or x:Name&gt; &lt;dx&gt;": a finger drags the element dx pixels sideways; the nearest pan
+        /// gesture on it or its parents gets the start, one move and the end.
+        /// </summary>
+        static void Drag(string args)
+        {
+            var split = args.LastIndexOf(' ');
+            var target = split < 0 ? args : args.Substring(0, split);
+            var nodes = Visible();
+            var node = nodes.FirstOrDefault(n => Same(TextOf(n), target)) ?? nodes.FirstOrDefault(n => Same(Name(n.Element), target));
+            for (var element = node?.Element; element != null; element = element.Parent)
+            {
+                var pan = (element as View)?.GestureRecognizers.OfType<PanGestureRecognizer>().FirstOrDefault();
+                if (pan != null)
+                {
+                    pan.SendPanStarted(element, 1);
+                    pan.SendPan(element, double.Parse(args.Substring(split + 1), CultureInfo.InvariantCulture), 0, 1);
+                    pan.SendPanCompleted(element, 1);
+                    return;
+                }
+            }
+            Console.WriteLine($"drag: nothing to drag at \"{target}\" on {Pages().First().GetType().Name}");
         }
 
         /// <summary>

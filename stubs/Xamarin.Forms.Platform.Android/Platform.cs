@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity and Platform: LoadApplication puts the
 // app on the phone's screen. The page on screen is the top of the main page's modal and navigation stacks;
 // when it changes it gets Appearing (the old one Disappearing), and each of its elements is enabled on the
-// platform and, where a renderer is exported for its type, gets that renderer with a native control.
+// platform and, where a renderer is exported for its type, gets that renderer with a native control; the page
+// is laid out to fill the screen.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +27,11 @@ namespace Xamarin.Forms.Platform.Android
         static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
         static Application _application;
         static AContext _context;
+
+        /// <summary>
+        /// The phone's screen (density-independent pixels): the page on screen is laid out to fill it.
+        /// </summary>
+        public static readonly Rectangle Screen = new Rectangle(0, 0, 360, 640);
 
         /// <summary>
         /// The page on screen.
@@ -110,6 +116,10 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var element in page.Descendants().Prepend(page).OfType<VisualElement>().ToList())
             {
                 Attach(element);
+            }
+            if (page.Bounds != Screen)
+            {
+                page.Layout(Screen);
             }
             if (page == ShownPage)
             {
