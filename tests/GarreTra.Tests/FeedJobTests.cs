@@ -68,6 +68,7 @@ namespace GarreTra.Tests
 
         void OpenVideo(string caption)
         {
+            AssertShows($"label: {caption}");
             Do($"tap {caption}");
             AssertScreen("VideoView");
             AssertShows($"label: {caption}");
@@ -177,7 +178,6 @@ namespace GarreTra.Tests
         {
             Phone.Launch();
             Do("notify HOME");
-            AssertShows("label: Hi Guest");
             OpenVideo(First);
             Do("tap heart_grey");
 

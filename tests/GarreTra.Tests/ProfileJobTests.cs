@@ -169,6 +169,7 @@ namespace GarreTra.Tests
             var (username, _) = NewUser();
             OpenProfile(username);
             var token = Settings.AccessToken;
+            Assert.True(Phone.WaitFor(() => SecureStorage.GetAsync("EndPointArn").Result != null));
             var push = new { platform = "Android", token = CrossPushNotification.Current.Token, endpointArn = SecureStorage.GetAsync("EndPointArn").Result };
             Assert.Equal(Settings.UserID, (long?)Call(HttpMethod.Post, "Notification/Register", push).Item2["userID"]);
 
