@@ -378,13 +378,18 @@ namespace AndroidDevice
             }
         }
 
+        /// <summary>
+        /// A disabled view takes the touches of everything in it, as its Android renderer does.
+        /// </summary>
+        static bool Enabled(Element element) => element == null || (!(element is VisualElement visual) || visual.IsEnabled) && Enabled(element.Parent);
+
         static void Tap(string target)
         {
             var nodes = Visible();
             var button = nodes.Select(n => n.Element).OfType<Button>().FirstOrDefault(b => Same(b.Text, target) || Same(Name(b), target));
             if (button != null)
             {
-                if (button.IsEnabled)
+                if (Enabled(button))
                 {
                     button.SendClicked();
                 }
@@ -394,6 +399,10 @@ namespace AndroidDevice
             if (node == null)
             {
                 Console.WriteLine($"tap: no \"{target}\" on {Pages().First().GetType().Name}");
+                return;
+            }
+            if (!Enabled(node.Element))
+            {
                 return;
             }
             if (node.Element is CheckBox check)

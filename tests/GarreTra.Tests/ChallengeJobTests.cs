@@ -1,32 +1,91 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
-using Xamarin.Forms;
+using GarreTra.Mobile.Models;
+using GarreTra.Mobile.ViewModels.Challenges;
+using Newtonsoft.Json;
 using Xunit;
+using XPlatform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace GarreTra.Tests
 {
+    /// <summary>
+    /// Issue 9: the challenges screen from HomePage's crown, its Ongoing, Winners and Jury tabs against the
+    /// server's data, and the way back.
+    /// </summary>
     public class ChallengeJobTests : DeviceTest
     {
-        [Fact]
-        public void Probe()
+        static List<T> Server<T>(string path) => JsonConvert.DeserializeObject<List<T>>(Feed.Api(path)["data"].ToJsonString());
+
+        /// <summary>
+        /// Waits until the open tab lists the lines under the tab bar.
+        /// </summary>
+        void AssertTab(IEnumerable<string> expected)
         {
-            AppDomain.CurrentDomain.FirstChanceException += (s, e) =>
+            string[] lines = null;
+            Phone.WaitFor(() =>
             {
-                if (e.Exception is NullReferenceException) System.IO.File.AppendAllText("/tmp/chal-probe/log.txt", e.Exception.ToString() + "\n" + Environment.StackTrace + "\n\n");
-            };
-            System.IO.File.Copy("/tmp/chal-keep.mp4", "/tmp/chal-clip2.mp4", true);
-            try {
+                var seen = Phone.Log.Count;
+                Phone.Run("show");
+                lines = Phone.Log.Skip(seen).Select(l => l.Trim()).SkipWhile(l => l != "label: Jury Panel").Skip(1).ToArray();
+                return lines.SequenceEqual(expected);
+            });
+            Assert.Equal(expected, lines);
+        }
+
+        ChallengesTabViewModel Challenges()
+        {
+            ChallengesTabViewModel vm = null;
+            AndroidDevice.Phone.OnMain(() => vm = XPlatform.ShownPage.BindingContext as ChallengesTabViewModel);
+            return vm;
+        }
+
+        static IEnumerable<string> Labels(params object[] texts) => texts.Select(t => t?.ToString()).Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => "label: " + t);
+
+        void OpenChallenges()
+        {
             LogIn();
-            Do("tap Add video", "stage /tmp/chal-clip2.mp4", "tap Select video");
-            AssertScreen("VideoEdit");
-            Do("wait 1", "drag > 148", "tap Submit Video");
-            AssertScreen("UploadVideo");
-            Do("wait 3");
-            AndroidDevice.Phone.OnMain(() => { var vm = (GarreTra.Mobile.ViewModels.VideoManagement.UploadVideoViewModel)Xamarin.Forms.Platform.Android.Platform.ShownPage.BindingContext; System.IO.File.AppendAllText("/tmp/chal-probe/log.txt", $"STATE {vm.PostEnabled} {vm.VideoUploadProgress} {vm.VideoThumbnail}\n"); });
-            } finally {
-            AndroidDevice.Phone.OnMain(() => { var vm = Xamarin.Forms.Platform.Android.Platform.ShownPage.BindingContext as GarreTra.Mobile.ViewModels.VideoManagement.VideoEditViewModel; if (vm != null) System.IO.File.AppendAllText("/tmp/chal-probe/log.txt", $"EDIT {vm.Start} {vm.End} {vm.Path}\n"); });
-            System.IO.File.AppendAllLines("/tmp/chal-probe/log.txt", Phone.Log);
-            }
+            Do("tap crown");
+            AssertScreen("ChallengeTab");
+        }
+
+        [Fact]
+        public void OngoingShowsTheActiveChallengesOnArrivalAndPullToRefreshReloadsThem()
+        {
+            OpenChallenges();
+
+            var expected = Server<ChallengeModel>("Challenge/list?active=true").SelectMany(c => Labels(c.Instructions, c.Title, c.Timeline, c.RemainingDays));
+            AssertTab(expected);
+            var shown = Challenges().OngoingViewModel.ChallengeList;
+            Do("swipe down");
+            Assert.True(Phone.WaitFor(() => Challenges().OngoingViewModel.ChallengeList is { } list && list != shown));
+            AssertTab(expected);
+        }
+
+        [Fact]
+        public void WinnersShowTheLeaderboardByChallengeAndATapPlaysTheWinner()
+        {
+            OpenChallenges();
+            Do("tap Winners");
+
+            var board = Server<LeaderboardModel>("Challenge/leaderboard/0/0");
+            AssertTab(board.GroupBy(w => w.ChallengeId).SelectMany(g => Labels(g.First().ChallengeTitle, g.First().Timeline)
+                .Concat(g.SelectMany(w => Labels(w.Username, w.Place, w.Position, w.Caption, w.Votes)))));
+            Do($"tap {board[0].Caption}");
+            AssertScreen("VideoView");
+            AssertLog($"player: playing {board[0].Video}");
+        }
+
+        [Fact]
+        public void JuryShowsTheVisibleMembersAndHomeGoesBack()
+        {
+            OpenChallenges();
+            Do("tap Jury Panel");
+
+            var jury = Server<JuryModel>("Jury/list");
+            AssertTab(jury.SelectMany(j => Labels(j.Description, j.Name, j.SocialHandle)));
+            Assert.Equal(jury.Select(j => j.Picture), Challenges().JuryViewModel.JuryList.Select(j => j.Picture));
+            Do("tap Home");
+            AssertScreen("HomePage");
         }
     }
 }

@@ -51,6 +51,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
         private string videoSize;
         private TimeSpan duration;
         private IDisposable sub;
+        private Task<byte[]> firstFrame;
 
         public IAsyncCommand OnNavigateExecuteCommand { get; }
 
@@ -169,8 +170,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
         
         public async Task GenerateThumbnail()
         {
-            // Takes the frame at zero as the thumbnail.
-            var image=await CrossVideoHelpers.Current.GetFrame(filePath, TimeSpan.Zero);
+            // Takes the frame at zero as the thumbnail; the clip upload waits for it before deleting the file.
+            var image=await (firstFrame=CrossVideoHelpers.Current.GetFrame(filePath, TimeSpan.Zero));
 
             VideoThumbnail = image.ToImageSource();
             // Fixed cache file name, deleted after upload, so repeated uploads overwrite the same
@@ -321,6 +322,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
 
                     // Deletes the local clip once it is uploaded, so a later retry has no file to
                     // send.
+                    await firstFrame;
                     File.Delete(filePath);
                     videoModel.Video = response.Data.DownloadUrl.AbsoluteUri;
 

@@ -181,6 +181,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 await CrossMediaManager.Current.Stop();
                 CrossMediaManager.Current.Queue?.Clear();
                 await CrossVideoHelpers.Current.Trim(path, destination, start, end, ct.Token, progress,videoOption,audioOptions);
+                // Set directly because the throttled stream may drop the final report of 1.
+                ls.PercentComplete = 100;
                 ls.Hide();
                 var navparam = new NavigationParameters
                 {
