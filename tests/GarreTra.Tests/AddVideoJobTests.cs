@@ -28,6 +28,8 @@ namespace GarreTra.Tests
             return vm;
         }
 
+        int Count(string start) => Phone.Log.Count(l => l.StartsWith(start));
+
         static string Clip()
         {
             var path = Path.Combine(Path.GetTempPath(), $"clip-{Guid.NewGuid():N}.mp4");
@@ -94,6 +96,7 @@ namespace GarreTra.Tests
             Do($"stage {clip}", "tap Select video");
             AssertScreen("VideoEdit");
             AssertLog($"player: playing {clip}");
+            File.Delete(clip);
         }
 
         [Fact]
@@ -106,10 +109,9 @@ namespace GarreTra.Tests
             var edit = ViewModel<VideoEditViewModel>();
             Assert.Equal(37 * msPerPx, edit.Start.TotalMilliseconds, 1.0);
             Assert.Equal(148 * msPerPx, edit.End.TotalMilliseconds, 1.0);
-            var paused = Phone.Log.Count(l => l.StartsWith("player: paused"));
+            var (playing, paused) = (Count("player: playing"), Count("player: paused"));
             Do($"tap {Path.GetFileNameWithoutExtension(clip)}");
-            AssertLog("player: playing", 5);
-            Assert.True(Phone.WaitFor(() => Phone.Log.Count(l => l.StartsWith("player: paused")) > paused, 5));
+            Assert.True(Phone.WaitFor(() => Count("player: playing") > playing && Count("player: paused") > paused, 5));
             Assert.InRange(CrossMediaManager.Current.Position, edit.End, edit.End + TimeSpan.FromSeconds(0.5));
 
             Do("tap Submit Video");

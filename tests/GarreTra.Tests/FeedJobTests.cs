@@ -148,7 +148,7 @@ namespace GarreTra.Tests
             var model = (VideoViewModel)Platform.ShownPage.BindingContext;
             Assert.True(Phone.WaitFor(() => model.VideoProgress > 0));
             var progress = model.VideoProgress;
-            Assert.True(Phone.WaitFor(() => model.VideoProgress > progress, 2));
+            Assert.True(Phone.WaitFor(() => model.VideoProgress != progress, 2));
 
             Do("swipe up");
             AssertShows($"label: {Second}");

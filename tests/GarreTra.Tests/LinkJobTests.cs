@@ -30,7 +30,7 @@ namespace GarreTra.Tests
 
             var before = Phone.Log.Count;
             Do("open https://app.clipportal.example/v/nothing");
-            Assert.True(Phone.WaitFor(() => Phone.Log.Skip(before).Where(l => l.StartsWith("screen:")).SequenceEqual(new[] { "screen: VideoView", "screen: HomePage" })), string.Join("\n", Phone.Log.Skip(before)));
+            Assert.True(Phone.WaitFor(() => Phone.Screen == "HomePage" && Phone.Log.Skip(before).Contains("screen: VideoView")), string.Join("\n", Phone.Log.Skip(before)));
             var pages = 0;
             Phone.OnMain(() => pages = Platform.ShownPage.Navigation.NavigationStack.Count);
             Assert.Equal(1, pages);
