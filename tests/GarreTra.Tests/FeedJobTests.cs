@@ -84,7 +84,7 @@ namespace GarreTra.Tests
             {
                 Do("swipe up", "wait 1");
             }
-            Assert.Equal(total, Cards());
+            Assert.True(Phone.WaitFor(() => Cards() == total));
 
             Do("swipe down");
             Assert.True(Phone.WaitFor(() => Cards() == 20));
