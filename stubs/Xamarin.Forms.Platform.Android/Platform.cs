@@ -1,12 +1,11 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity and Platform: LoadApplication puts the
 // app on the phone's screen. The page on screen is the top of the main page's modal and navigation stacks;
 // when it changes it gets Appearing (the old one Disappearing), and each of its elements is enabled on the
-// platform and, where a renderer is exported for its type, gets that renderer with a native control; the page
-// is laid out to fill the screen.
+// platform and gets its renderer (the exported one for its type, with a native control); the page is laid out
+// to fill the screen. Elements of pages that leave the screen's stacks lose their renderer again.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Android.OS;
 using AContext = global::Android.Content.Context;
 
@@ -24,7 +23,7 @@ namespace Xamarin.Forms.Platform.Android
     public static class Platform
     {
         static readonly Dictionary<Type, Type> _rendererTypes = new Dictionary<Type, Type>();
-        static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> _renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        static readonly List<Page> _rendered = new List<Page>();
         static Application _application;
         static AContext _context;
 
@@ -43,7 +42,12 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static event Action<Page> PageShown;
 
-        public static IVisualElementRenderer GetRenderer(VisualElement element) => element != null && _renderers.TryGetValue(element, out var renderer) ? renderer : null;
+        /// <summary>
+        /// The renderer of an element on screen; the element sees it set and cleared as its "Renderer" property.
+        /// </summary>
+        public static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
+
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element?.GetValue(RendererProperty);
 
         internal static void Register(Type elementType, Type rendererType) => _rendererTypes[elementType] = rendererType;
 
@@ -56,6 +60,7 @@ namespace Xamarin.Forms.Platform.Android
             else
             {
                 Watch(_application, false);
+                Unrender(_rendered.ToList());
             }
             _application = application;
             _context = context;
@@ -117,6 +122,12 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Attach(element);
             }
+            if (!_rendered.Contains(page))
+            {
+                _rendered.Add(page);
+            }
+            var stacks = _application.NavigationProxy.ModalStack.Prepend(_application.MainPage).ToList();
+            Unrender(_rendered.Where(p => !stacks.Any(root => root == p || root.Navigation.NavigationStack.Contains(p))).ToList());
             if (page.Bounds != Screen)
             {
                 page.Layout(Screen);
@@ -138,20 +149,42 @@ namespace Xamarin.Forms.Platform.Android
             {
                 element.IsPlatformEnabled = true;
             }
-            if (_renderers.TryGetValue(element, out _))
+            if (GetRenderer(element) != null)
             {
                 return;
             }
-            for (var type = element.GetType(); type != null; type = type.BaseType)
+            var type = element.GetType();
+            while (type != null && !_rendererTypes.ContainsKey(type))
             {
-                if (_rendererTypes.TryGetValue(type, out var rendererType))
+                type = type.BaseType;
+            }
+            var renderer = type == null ? new VisualElementRenderer() : (IVisualElementRenderer)Activator.CreateInstance(_rendererTypes[type], _context);
+            renderer.SetElement(element);
+            element.SetValue(RendererProperty, renderer);
+        }
+
+        static void Unrender(List<Page> pages)
+        {
+            foreach (var page in pages)
+            {
+                _rendered.Remove(page);
+                foreach (var element in page.Descendants().Prepend(page).OfType<VisualElement>())
                 {
-                    var renderer = (IVisualElementRenderer)Activator.CreateInstance(rendererType, _context);
-                    _renderers.Add(element, renderer);
-                    renderer.SetElement(element);
-                    return;
+                    element.ClearValue(RendererProperty);
                 }
             }
+        }
+
+        /// <summary>
+        /// The renderer of an element that draws no native view of its own (layouts, pages, custom views).
+        /// </summary>
+        class VisualElementRenderer : IVisualElementRenderer
+        {
+            public VisualElement Element { get; private set; }
+
+            public global::Android.Views.View View => null;
+
+            public void SetElement(VisualElement element) => Element = element;
         }
     }
 }

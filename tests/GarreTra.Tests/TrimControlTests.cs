@@ -10,6 +10,7 @@ using FFMpegCore;
 using Norberex.VideoTrimmer;
 using Norberex.VideoTrimmer.Forms;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace GarreTra.Tests
@@ -21,13 +22,14 @@ namespace GarreTra.Tests
     /// </summary>
     [CollectionDefinition(nameof(TrimControlTests), DisableParallelization = true)]
     [Collection(nameof(TrimControlTests))]
-    public class TrimControlTests
+    public class TrimControlTests : IDisposable
     {
         const int LeftHandle = 0, Selection = 1, RightHandle = 2;
         // A 400 wide control leaves 400 - 2 * 12 (handles) - 40 (margins) = 336 px of strip.
         const double Strip = 336;
 
         static readonly Lazy<string> _clip = new Lazy<string>(MakeClip);
+        readonly List<TrimControl> _controls = new List<TrimControl>();
 
         static TrimControlTests()
         {
@@ -156,9 +158,23 @@ namespace GarreTra.Tests
         /// <summary>
         /// A 400 x 300 control showing the clip, once its thumbnail strip (which needs the metadata) fills.
         /// </summary>
-        static async Task<(TrimControl control, double msPerPx)> LoadedControl(TimeSpan? maxVideoDuration = null)
+        /// <summary>
+        /// Takes the test's controls off the shared player as the platform does when they leave the screen:
+        /// their renderer is set, then cleared.
+        /// </summary>
+        public void Dispose()
+        {
+            foreach (var control in _controls)
+            {
+                control.SetValue(Platform.RendererProperty, new EntryRenderer(null));
+                control.ClearValue(Platform.RendererProperty);
+            }
+        }
+
+        async Task<(TrimControl control, double msPerPx)> LoadedControl(TimeSpan? maxVideoDuration = null)
         {
             var control = new TrimControl { SlideHeightRequest = 40, MaxVideoDuration = maxVideoDuration, Source = _clip.Value };
+            _controls.Add(control);
             control.Layout(new Rectangle(0, 0, 400, 300));
             var strip = Descendants(control).OfType<StackLayout>().Single();
 
