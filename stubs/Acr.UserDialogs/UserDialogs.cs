@@ -5,18 +5,14 @@ using System;
 namespace Acr.UserDialogs
 {
     /// <summary>
-    /// How the dialog masks the screen behind it (nothing is drawn here).
+    /// How the dialog masks the screen behind it; the app passes only null (nothing is drawn here).
     /// </summary>
     public enum MaskType
     {
-        None,
-        Clear,
-        Black,
-        Gradient
     }
 
     /// <summary>
-    /// Settings of a progress dialog.
+    /// Settings of a progress dialog; only the title is shown (the device's log has no cancel button).
     /// </summary>
     public class ProgressDialogConfig
     {
@@ -24,16 +20,14 @@ namespace Acr.UserDialogs
         public string CancelText { get; set; }
         public bool IsDeterministic { get; set; }
         public Action OnCancel { get; set; }
-        public MaskType? MaskType { get; set; }
     }
 
     /// <summary>
     /// A progress dialog that can be shown, updated and hidden.
     /// </summary>
-    public interface IProgressDialog : IDisposable
+    public interface IProgressDialog
     {
         int PercentComplete { get; set; }
-        bool IsShowing { get; }
         void Show();
         void Hide();
     }
@@ -43,10 +37,10 @@ namespace Acr.UserDialogs
     /// </summary>
     public interface IUserDialogs
     {
-        IDisposable ShowLoading(string title = null, MaskType? maskType = null);
+        void ShowLoading(string title = null, MaskType? maskType = null);
         void HideLoading();
         IProgressDialog Progress(ProgressDialogConfig config);
-        IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
+        IProgressDialog Progress(string title, Action onCancel, string cancelText, bool show);
     }
 
     /// <summary>
@@ -57,16 +51,15 @@ namespace Acr.UserDialogs
         static readonly object _lock = new object();
         ProgressDialog _loading;
 
-        public static IUserDialogs Instance { get; set; } = new UserDialogs();
+        public static IUserDialogs Instance { get; } = new UserDialogs();
 
-        public IDisposable ShowLoading(string title = null, MaskType? maskType = null)
+        public void ShowLoading(string title = null, MaskType? maskType = null)
         {
             lock (_lock)
             {
                 _loading?.Hide();
-                _loading = new ProgressDialog(new ProgressDialogConfig { Title = title, MaskType = maskType }, "loading");
+                _loading = new ProgressDialog(title, "loading");
                 _loading.Show();
-                return _loading;
             }
         }
 
@@ -81,15 +74,14 @@ namespace Acr.UserDialogs
 
         public IProgressDialog Progress(ProgressDialogConfig config)
         {
-            var dialog = new ProgressDialog(config ?? new ProgressDialogConfig(), "progress");
+            var dialog = new ProgressDialog(config?.Title, "progress");
             dialog.Show();
             return dialog;
         }
 
-        public IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
+        public IProgressDialog Progress(string title, Action onCancel, string cancelText, bool show)
         {
-            var config = new ProgressDialogConfig { Title = title, OnCancel = onCancel, CancelText = cancelText, IsDeterministic = true, MaskType = maskType };
-            var dialog = new ProgressDialog(config, "progress");
+            var dialog = new ProgressDialog(title, "progress");
             if (show)
             {
                 dialog.Show();
@@ -102,17 +94,17 @@ namespace Acr.UserDialogs
         /// </summary>
         class ProgressDialog : IProgressDialog
         {
-            readonly ProgressDialogConfig _config;
+            readonly string _title;
             readonly string _kind;
             int _percent;
 
-            public ProgressDialog(ProgressDialogConfig config, string kind)
+            public ProgressDialog(string title, string kind)
             {
-                _config = config;
+                _title = title ?? "Loading";
                 _kind = kind;
             }
 
-            public bool IsShowing { get; private set; }
+            bool IsShowing { get; set; }
 
             public int PercentComplete
             {
@@ -152,12 +144,9 @@ namespace Acr.UserDialogs
                 Console.WriteLine($"{_kind}: hidden");
             }
 
-            public void Dispose() => Hide();
-
             void Write()
             {
-                var title = _config.Title ?? "Loading";
-                Console.WriteLine(_kind == "loading" ? $"loading: {title}" : $"progress: {title} {_percent}%");
+                Console.WriteLine(_kind == "loading" ? $"loading: {_title}" : $"progress: {_title} {_percent}%");
             }
         }
     }

@@ -116,11 +116,15 @@ namespace AndroidDevice
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             var met = false;
-            while (!(OnMain(() => met = condition()) && met) && DateTime.UtcNow < end)
+            while (true)
             {
+                OnMain(() => met = condition());
+                if (met || DateTime.UtcNow >= end)
+                {
+                    return met;
+                }
                 Thread.Sleep(20);
             }
-            return met;
         }
 
         public bool WaitForScreen(string page, double seconds = 10) => WaitFor(() => Screen == page, seconds);
@@ -128,11 +132,7 @@ namespace AndroidDevice
         /// <summary>
         /// Runs the action on the main thread and waits for it.
         /// </summary>
-        public static bool OnMain(Action action)
-        {
-            Looper.MainLooper.Send(_ => action(), null);
-            return true;
-        }
+        public static void OnMain(Action action) => Looper.MainLooper.Send(_ => action(), null);
 
         /// <summary>
         /// Lets the work that the last command queued on the main thread run.
@@ -298,8 +298,7 @@ namespace AndroidDevice
             {
                 template = selector.SelectTemplate(value, view);
             }
-            var content = template == null || (value == null && asText) ? null : template.CreateContent();
-            var drawn = content is ViewCell cell ? cell.View : content as View;
+            var drawn = template == null || (value == null && asText) ? null : template.CreateContent() as View;
             if (drawn != null)
             {
                 drawn.BindingContext = value ?? view.BindingContext;

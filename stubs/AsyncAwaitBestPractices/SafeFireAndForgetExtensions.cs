@@ -13,11 +13,11 @@ namespace AsyncAwaitBestPractices
         /// <summary>
         /// Lets the task run on; an exception goes to onException (and is swallowed when none is given).
         /// </summary>
-        public static async void SafeFireAndForget(this Task task, Action<Exception> onException = null, bool continueOnCapturedContext = false)
+        public static async void SafeFireAndForget(this Task task, Action<Exception> onException = null)
         {
             try
             {
-                await task.ConfigureAwait(continueOnCapturedContext);
+                await task.ConfigureAwait(false);
             }
             catch (Exception ex) when (onException != null)
             {

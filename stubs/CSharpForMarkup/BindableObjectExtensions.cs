@@ -7,15 +7,13 @@ namespace CSharpForMarkup
     public static class BindableObjectExtensions
     {
         /// <summary>
-        /// Binds targetProperty of bindable to path (on source, or on the BindingContext when source is null)
-        /// and returns bindable, so calls chain inside object and collection initializers.
+        /// Binds targetProperty of bindable to path on source and returns bindable, so calls chain inside
+        /// object and collection initializers.
         /// </summary>
-        public static TBindable Bind<TBindable>(this TBindable bindable, BindableProperty targetProperty,
-            string path = ".", BindingMode mode = BindingMode.Default, IValueConverter converter = null,
-            object converterParameter = null, string stringFormat = null, object source = null)
+        public static TBindable Bind<TBindable>(this TBindable bindable, BindableProperty targetProperty, string path, object source)
             where TBindable : BindableObject
         {
-            bindable.SetBinding(targetProperty, new Binding(path, mode, converter, converterParameter, stringFormat, source));
+            bindable.SetBinding(targetProperty, new Binding(path, source: source));
             return bindable;
         }
     }

@@ -1,5 +1,5 @@
-// Stand-in for FFImageLoading's ImageService (the image loader's work queue): pausing and resuming the
-// loading work, as HomePage does while its list scrolls.
+// Stand-in for FFImageLoading's ImageService (the image loader's work queue): HomePage pauses and resumes
+// the loading work while its list scrolls. CachedImage draws nothing here, so there is no loading work to hold.
 namespace FFImageLoading
 {
     /// <summary>
@@ -7,20 +7,13 @@ namespace FFImageLoading
     /// </summary>
     public class ImageService
     {
-        private static readonly ImageService _instance = new ImageService();
-
-        private volatile bool _paused;
-
-        public static ImageService Instance => _instance;
+        public static ImageService Instance { get; } = new ImageService();
 
         /// <summary>
-        /// True while loading work is paused.
+        /// Pauses or resumes loading; with no images being loaded, there is nothing to pause.
         /// </summary>
-        public bool IsPaused => _paused;
-
         public void SetPauseWork(bool pauseWork)
         {
-            _paused = pauseWork;
         }
     }
 }

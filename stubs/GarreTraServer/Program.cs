@@ -1,8 +1,6 @@
 // Stand-in for the GarreTra backend server (reference/API.md): the JSON API under /v1/ that the app
 // calls, the signed-URL upload and the media downloads, all computed from the in-memory Store.
-// Settings (command line, environment or appsettings): ApiKey (default YOUR_API_KEY), AutoApprove
-// (default true), PublicBaseUrl (default: the scheme and host of each request), AndroidVersion /
-// iOSVersion (override the seeded latest versions), Seed (the data file).
+// One setting (command line, environment or appsettings): Seed, the data file (default seed.json).
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Http.Json;
@@ -11,7 +9,7 @@ namespace GarreTraServer
 {
     public record Envelope(string StatusCode, [property: JsonIgnore(Condition = JsonIgnoreCondition.Never)] object Data, string Message, long TotalCount);
 
-    public record UserOut(long Id, string Username, string Name, string Mobile, DateTime? Dob, string Email, bool EmailVerified, long? CountryId,
+    public record UserOut(long Id, string Username, string Name, string Mobile, DateTime? Dob, string Email, long? CountryId,
         string ProfilePicture, string AccessToken = null);
 
     public record VideoOut(long Id, string Type, long UserId, string ProfilePicture, string Username, long Latitude, long Longitude, string Place,
@@ -23,7 +21,7 @@ namespace GarreTraServer
         [property: JsonPropertyName("Mandatory")] bool Mandatory);
 
     public record PushResponse([property: JsonPropertyName("registrationID")] long RegistrationId, [property: JsonPropertyName("userID")] long? UserId,
-        string Token, string EndpointArn, bool Hidden, string ModifiedBy, DateTime DateAdded, DateTime DateModified);
+        string Token, string EndpointArn, string ModifiedBy, DateTime DateAdded, DateTime DateModified);
 
     public record FileModel([property: JsonPropertyName("Url")] string Url, [property: JsonPropertyName("DownloadUrl")] string DownloadUrl,
         [property: JsonPropertyName("Headers")] Dictionary<string, string> Headers);
@@ -48,7 +46,6 @@ namespace GarreTraServer
     public static class Program
     {
         private static Store _store;
-        private static IConfiguration _config;
 
         public static void Main(string[] args)
         {
@@ -61,8 +58,7 @@ namespace GarreTraServer
                 o.SerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
             });
             var app = builder.Build();
-            _config = app.Configuration;
-            _store = Store.Load(_config);
+            _store = Store.Load(app.Configuration["Seed"]);
             app.Lifetime.ApplicationStopped.Register(() => Directory.Delete(_store.MediaFolder, true));
             Console.WriteLine($"GarreTraServer: {_store.Users.Count} users, {_store.Videos.Count} videos, media in {_store.MediaFolder}");
 
@@ -74,7 +70,7 @@ namespace GarreTraServer
                     await next();
                     return;
                 }
-                if (ctx.Request.Headers["HOMEVIDEO-API-KEY"] != (_config["ApiKey"] ?? "YOUR_API_KEY"))
+                if (ctx.Request.Headers["HOMEVIDEO-API-KEY"] != "YOUR_API_KEY")
                 {
                     await Reply(null, "Invalid API key", status: 400).ExecuteAsync(ctx);
                     return;
@@ -187,12 +183,11 @@ namespace GarreTraServer
                     reg = new PushRegistration { Id = _store.NextId(_store.Pushes, p => p.Id), EndpointArn = $"arn:standin:endpoint/{body.Platform}/{Guid.NewGuid()}" };
                     _store.Pushes.Add(reg);
                 }
-                reg.Platform = body.Platform;
                 reg.Token = body.Token;
                 reg.UserId = viewer?.Id ?? reg.UserId;
                 reg.ModifiedBy = viewer?.Username ?? "guest";
                 reg.DateModified = DateTime.UtcNow;
-                return Reply(new PushResponse(reg.Id, reg.UserId, reg.Token, reg.EndpointArn, false, reg.ModifiedBy, reg.DateAdded, reg.DateModified), "Registered");
+                return Reply(new PushResponse(reg.Id, reg.UserId, reg.Token, reg.EndpointArn, reg.ModifiedBy, reg.DateAdded, reg.DateModified), "Registered");
             });
             v1.MapPost("Notification/Logout", (HttpRequest req, PushIn body) =>
             {
@@ -211,18 +206,14 @@ namespace GarreTraServer
             v1.MapGet("country/list/{start:int}/{limit:int}", (int start, int limit) => Reply(Page(_store.Countries, start, limit), null, _store.Countries.Count));
             v1.MapGet("Version/latest/{platform}", (string platform) =>
             {
-                var v = _store.Versions.FirstOrDefault(x => Same(x.Platform, platform));
-                return v == null ? Reply(null, "No version for " + platform) : Reply(new AppData(v.VersionId, v.VersionNumber, v.Platform, v.ReleaseDate, v.Mandatory));
+                var version = _store.Versions.FirstOrDefault(v => Same(v.Platform, platform));
+                return Reply(version, version == null ? "No version for " + platform : null);
             });
-            v1.MapGet("Challenge/list", (bool? active) =>
+            // The app always asks for the active ones (?active=true).
+            v1.MapGet("Challenge/list", () =>
             {
-                var list = _store.Challenges.Where(c => !c.Disabled && (active != true || c.SubmissionDate.Date >= DateTime.UtcNow.Date || c.VotingEnds > DateTime.UtcNow)).ToList();
+                var list = _store.Challenges.Where(c => !c.Disabled && (c.SubmissionDate.Date >= DateTime.UtcNow.Date || c.VotingEnds > DateTime.UtcNow)).ToList();
                 return Reply(list, null, list.Count);
-            });
-            v1.MapGet("Challenge/list/{id:long}", (long id) =>
-            {
-                var challenge = _store.Challenges.FirstOrDefault(c => c.Id == id && !c.Disabled);
-                return Reply(challenge, challenge == null ? "Challenge not found" : null);
             });
             v1.MapGet("Challenge/leaderboard/{start:int}/{limit:int}", (HttpRequest req, int start, int limit) =>
             {
@@ -236,7 +227,7 @@ namespace GarreTraServer
             });
             v1.MapGet("Jury/list", (HttpRequest req) =>
             {
-                var list = _store.Jury.Where(j => !j.Hidden && !j.Disabled).Select(j => j with { Picture = Media(j.Picture, req) }).ToList();
+                var list = _store.Jury.Where(j => !j.Hidden).Select(j => j with { Picture = Media(j.Picture, req) }).ToList();
                 return Reply(list, null, list.Count);
             });
             v1.MapGet("FlagVideos/reasons", () => Reply(_store.Reasons, null, _store.Reasons.Count));
@@ -281,7 +272,7 @@ namespace GarreTraServer
                 {
                     Id = _store.NextId(_store.Videos, v => v.Id), UserId = viewer.Id, ChallengeId = challenge.Id, Caption = body.Caption, Place = body.Place,
                     Latitude = body.Latitude, Longitude = body.Longitude, Media = media, Image = _store.Adopt(body.Image) ?? "placeholder.jpg",
-                    TinyUrl = _store.NewTinyUrl(), Approval = _config.GetValue("AutoApprove", true) ? "Approved" : "Pending"
+                    TinyUrl = _store.NewTinyUrl()
                 };
                 _store.Videos.Add(video);
                 return Reply(Render(video, viewer, req), "Your video was posted");
@@ -326,18 +317,15 @@ namespace GarreTraServer
                 _store.Votes.RemoveWhere(x => x.VideoId == id);
                 return Reply(true, "Video deleted");
             });
+            // Clicks and impressions are counted per video.
             v1.MapGet("Videos/{id:long}/{counter:regex(^(click|impress)$)}", (long id, string counter) =>
             {
                 var video = _store.Videos.FirstOrDefault(v => v.Id == id && !v.Deleted);
-                if (video != null && Same(counter, "click"))
-                {
+                if (video != null && counter == "click")
                     video.Clicks++;
-                }
                 else if (video != null)
-                {
                     video.Impressions++;
-                }
-                return Reply(video != null, video == null ? "Video not found" : null);
+                return Reply(video != null, video != null ? null : "Video not found");
             });
             v1.MapGet("Videos/tinyUrl", (HttpRequest req, string id) =>
             {
@@ -356,16 +344,15 @@ namespace GarreTraServer
                     : reason == null ? "Please choose a reason"
                     : reason == _store.Reasons.Last() && string.IsNullOrWhiteSpace(body.Description) ? "Please enter the additional info"
                     : video.UserId == viewer.Id ? "You can't report your own video"
-                    : _store.Flags.Any(f => f.ReporterId == viewer.Id && f.VideoId == video.Id) ? "You have already reported this video"
+                    : _store.Flags.Any(f => f.ReportUserId == viewer.Id && f.VideoId == video.Id) ? "You have already reported this video"
                     : null;
                 if (problem != null)
                 {
                     return Reply(null, problem);
                 }
-                var flag = new Flag(_store.NextId(_store.Flags, f => f.FlagId), video.Id, reason.Id, body.Description, viewer.Id, video.UserId, "Pending", DateTime.UtcNow);
+                var flag = new ReportedVideo(_store.NextId(_store.Flags, f => f.FlagId), reason.Id, body.Description, video.Id, "Pending", video.UserId, viewer.Id, DateTime.UtcNow);
                 _store.Flags.Add(flag);
-                return Reply(new ReportedVideo(flag.FlagId, flag.ReasonId, flag.Description, flag.VideoId, flag.Status, flag.AuthorId, flag.ReporterId, flag.CreatedAt),
-                    "Thanks, the video was reported");
+                return Reply(flag, "Thanks, the video was reported");
             });
         }
 
@@ -402,13 +389,12 @@ namespace GarreTraServer
                 {
                     await req.Body.CopyToAsync(file);
                 }
-                upload.Size = new FileInfo(upload.Path).Length;
                 upload.Uploaded = true;
-                return Results.Ok(new { key, size = upload.Size });
+                return Results.Ok();
             });
-            app.MapMethods("/files/{key}", new[] { "GET", "HEAD" }, (string key) =>
+            app.MapGet("/files/{key}", (string key) =>
                 _store.Uploads.TryGetValue(key, out var upload) && upload.Uploaded
-                    ? Results.File(upload.Path, upload.ContentType, enableRangeProcessing: true)
+                    ? Results.File(upload.Path, Store.ContentTypeOf(key), enableRangeProcessing: true)
                     : Results.NotFound());
         }
 
@@ -438,19 +424,19 @@ namespace GarreTraServer
         private static User Viewer(HttpRequest req) =>
             _store.Tokens.TryGetValue(Token(req) ?? "", out var id) ? _store.Users.FirstOrDefault(u => u.Id == id) : null;
 
-        private static string BaseUrl(HttpRequest req) => (_config["PublicBaseUrl"] ?? $"{req.Scheme}://{req.Host}").TrimEnd('/');
+        private static string BaseUrl(HttpRequest req) => $"{req.Scheme}://{req.Host}";
 
         private static string Media(string stored, HttpRequest req) =>
             stored == null ? null : stored.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? stored : $"{BaseUrl(req)}/files/{stored}";
 
         private static UserOut ToOut(User u, HttpRequest req, string token = null) =>
-            new UserOut(u.Id, u.Username, u.Name, u.Mobile, u.Dob, u.Email, false, u.CountryId, Media(u.Picture, req), token);
+            new UserOut(u.Id, u.Username, u.Name, u.Mobile, u.Dob, u.Email, u.CountryId, Media(u.Picture, req), token);
 
         private static VideoOut Render(Video v, User viewer, HttpRequest req, long? position = null)
         {
             var author = _store.Users.FirstOrDefault(u => u.Id == v.UserId);
             var challenge = _store.Challenges.FirstOrDefault(c => c.Id == v.ChallengeId);
-            var flagged = viewer != null && _store.Flags.Any(f => f.ReporterId == viewer.Id && f.AuthorId == v.UserId);
+            var flagged = viewer != null && _store.Flags.Any(f => f.ReportUserId == viewer.Id && f.AuthorUserId == v.UserId);
             return new VideoOut(v.Id, v.Type, v.UserId, Media(author?.Picture, req), author?.Username, v.Latitude, v.Longitude, v.Place, Media(v.Media, req),
                 v.Caption, VotesOf(v), viewer != null && _store.Votes.Contains((viewer.Id, v.Id)), v.AddedDate, v.ChallengeId, challenge?.Title, v.Url,
                 v.TinyUrl, v.Approval, Media(v.Image, req), flagged, position, position == null ? null : challenge?.VotingStarts, position == null ? null : challenge?.VotingEnds);

@@ -17,11 +17,9 @@ namespace GarreTraServer
         public string VotingStatus => DateTime.UtcNow < VotingStarts ? "Upcoming" : DateTime.UtcNow <= VotingEnds ? "Open" : "Closed";
     }
 
-    public record JuryMember(long Id, string Name, string Picture, string Description, string SocialHandle, bool Disabled, bool Hidden);
+    public record JuryMember(long Id, string Name, string Picture, string Description, string SocialHandle, bool Hidden);
 
     public record ReportingReason(long Id, string Reason);
-
-    public record AppVersion(long VersionId, string Platform, string VersionNumber, DateTime ReleaseDate, bool Mandatory);
 
     public class User
     {
@@ -29,7 +27,6 @@ namespace GarreTraServer
         public string Username, Salt, PasswordHash, Name, Email, Mobile, Picture;
         public DateTime? Dob;
         public long? CountryId;
-        public DateTime CreatedAt = DateTime.UtcNow;
 
         public void SetPassword(string password)
         {
@@ -51,22 +48,18 @@ namespace GarreTraServer
         public bool Deleted;
     }
 
-    public record Flag(long FlagId, long VideoId, long ReasonId, string Description, long ReporterId, long AuthorId, string Status, DateTime CreatedAt);
-
     public class PushRegistration
     {
         public long Id;
         public long? UserId;
-        public string Platform, Token, EndpointArn, ModifiedBy;
+        public string Token, EndpointArn, ModifiedBy;
         public DateTime DateAdded = DateTime.UtcNow, DateModified = DateTime.UtcNow;
     }
 
     public class Upload
     {
-        public string Key, OriginalName, Path, ContentType, Signature;
+        public string Key, Path, Signature;
         public bool Uploaded;
-        public long Size;
-        public DateTime CreatedAt = DateTime.UtcNow;
     }
 
     /// <summary>
@@ -81,10 +74,10 @@ namespace GarreTraServer
         public List<Challenge> Challenges = new();
         public List<JuryMember> Jury = new();
         public List<ReportingReason> Reasons = new();
-        public List<AppVersion> Versions = new();
+        public List<AppData> Versions = new();
         public List<User> Users = new();
         public List<Video> Videos = new();
-        public List<Flag> Flags = new();
+        public List<ReportedVideo> Flags = new();
         public List<PushRegistration> Pushes = new();
         public HashSet<(long UserId, long VideoId)> Votes = new();
         public Dictionary<string, long> Tokens = new();
@@ -118,16 +111,14 @@ namespace GarreTraServer
             var upload = new Upload
             {
                 Key = key,
-                OriginalName = originalName,
                 Path = Path.Combine(MediaFolder, key),
-                ContentType = ContentTypeOf(key),
                 Signature = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant()
             };
             Uploads[key] = upload;
             return upload;
         }
 
-        private static string ContentTypeOf(string key) => _types.TryGetContentType(key, out var type) ? type : "application/octet-stream";
+        public static string ContentTypeOf(string key) => _types.TryGetContentType(key, out var type) ? type : "application/octet-stream";
 
         /// <summary>
         /// Turns a media URL sent by the app into what is stored: the key of an upload of this server
@@ -143,10 +134,10 @@ namespace GarreTraServer
             return key != null && Uploads.TryGetValue(key, out var upload) && upload.Uploaded ? key : url;
         }
 
-        public static Store Load(IConfiguration config)
+        public static Store Load(string seedPath)
         {
             CheckFfmpeg();
-            var seedPath = config["Seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
+            seedPath ??= Path.Combine(AppContext.BaseDirectory, "seed.json");
             var seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(seedPath), new JsonSerializerOptions(JsonSerializerDefaults.Web));
             var now = DateTime.UtcNow;
             var store = new Store { MediaFolder = Path.Combine(Path.GetTempPath(), "garretra-server-" + Guid.NewGuid().ToString("N")) };
@@ -168,13 +159,12 @@ namespace GarreTraServer
             store.Reasons = seed.Reasons;
             store.Challenges = seed.Challenges.Select(c => new Challenge(c.Id, c.Title, c.Theme, c.Instructions, now.AddDays(c.SubmissionDays),
                 now.AddDays(c.VotingStartsDays), now.AddDays(c.VotingEndsDays), c.Disabled)).ToList();
-            store.Jury = seed.Jury.Select(j => new JuryMember(j.Id, j.Name, Picture($"seed-jury{j.Id}.jpg", j.Color), j.Description, j.SocialHandle, false, j.Hidden)).ToList();
-            store.Versions = seed.Versions.Select(v => new AppVersion(v.VersionId, v.Platform, config[v.Platform + "Version"] ?? v.VersionNumber,
-                now.AddDays(-v.ReleasedDaysAgo), v.Mandatory)).ToList();
+            store.Jury = seed.Jury.Select(j => new JuryMember(j.Id, j.Name, Picture($"seed-jury{j.Id}.jpg", j.Color), j.Description, j.SocialHandle, j.Hidden)).ToList();
+            store.Versions = seed.Versions.Select(v => new AppData(v.VersionId, v.VersionNumber, v.Platform, now.AddDays(-v.ReleasedDaysAgo), v.Mandatory)).ToList();
             foreach (var u in seed.Users)
             {
                 var user = new User { Id = u.Id, Username = u.Username, Name = u.Name, Email = u.Email, Mobile = u.Mobile, Dob = u.Dob == null ? null : DateTime.SpecifyKind(u.Dob.Value, DateTimeKind.Utc), CountryId = u.CountryId };
-                user.Picture = u.Color == null ? null : Picture($"seed-user{u.Id}.jpg", u.Color);
+                user.Picture = Picture($"seed-user{u.Id}.jpg", u.Color);
                 user.SetPassword(u.Password);
                 store.Users.Add(user);
             }
@@ -206,7 +196,7 @@ namespace GarreTraServer
             foreach (var file in Directory.GetFiles(store.MediaFolder))
             {
                 var key = Path.GetFileName(file);
-                store.Uploads[key] = new Upload { Key = key, OriginalName = key, Path = file, ContentType = ContentTypeOf(key), Uploaded = true, Size = new FileInfo(file).Length };
+                store.Uploads[key] = new Upload { Key = key, Path = file, Uploaded = true };
             }
             return store;
         }

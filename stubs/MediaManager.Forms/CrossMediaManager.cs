@@ -1,6 +1,6 @@
 // Stand-in for Plugin.MediaManager (the video player): one shared player with its state machine
 // (Loading -> Playing/Paused/Stopped, Failed), a position clock that advances while playing and raises
-// PositionChanged, the end of the item (MediaItemFinished, then stop or repeat), and the duration of the
+// PositionChanged, the end of the item (stop, or start again when repeating), and the duration of the
 // real file or URL probed with ffprobe (FFMpegCore). State changes are shown as `player: <state> <source>`.
 using System;
 using System.Collections.Generic;
@@ -40,8 +40,6 @@ namespace MediaManager
 
         event EventHandler<PositionChangedEventArgs> PositionChanged;
 
-        event EventHandler MediaItemFinished;
-
         /// <summary>
         /// Plays the loaded item: resumes a paused one, restarts one that reached its end.
         /// </summary>
@@ -53,8 +51,6 @@ namespace MediaManager
         Task Play(string uri);
 
         Task Pause();
-
-        Task PlayPause();
 
         /// <summary>
         /// Stops and rewinds to the start.
@@ -95,8 +91,6 @@ namespace MediaManager
         public event EventHandler<StateChangedEventArgs> StateChanged;
 
         public event EventHandler<PositionChangedEventArgs> PositionChanged;
-
-        public event EventHandler MediaItemFinished;
 
         public IMediaQueue Queue => this;
 
@@ -180,8 +174,6 @@ namespace MediaManager
             ChangeState(MediaPlayerState.Paused);
             return Task.CompletedTask;
         }
-
-        public Task PlayPause() => this.IsPlaying() ? Pause() : Play();
 
         public Task Stop()
         {
@@ -349,13 +341,9 @@ namespace MediaManager
                 }
             }
             RaisePosition(position);
-            if (finished)
+            if (finished && RepeatMode == RepeatMode.Off)
             {
-                Post(() => MediaItemFinished?.Invoke(this, EventArgs.Empty));
-                if (RepeatMode == RepeatMode.Off)
-                {
-                    ChangeState(MediaPlayerState.Stopped);
-                }
+                ChangeState(MediaPlayerState.Stopped);
             }
         }
 

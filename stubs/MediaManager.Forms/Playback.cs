@@ -21,8 +21,7 @@ namespace MediaManager.Playback
     public enum RepeatMode
     {
         Off,
-        One,
-        All
+        One
     }
 
     public class StateChangedEventArgs : EventArgs
@@ -50,9 +49,7 @@ namespace MediaManager.Video
 {
     public enum VideoAspectMode
     {
-        AspectFit,
-        AspectFill,
-        Fill
+        AspectFit
     }
 }
 

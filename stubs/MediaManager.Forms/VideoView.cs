@@ -1,7 +1,6 @@
 // Stand-in for MediaManager.Forms (the video player's view and helpers): VideoView hands its Source to the
 // shared player (CrossMediaManager.Current), which plays it when AutoPlay is on; nothing is drawn.
-// ImageSourceExtensions turns a frame (image bytes, a stream, an image file or an ImageSource) into an ImageSource.
-using System;
+// ImageSourceExtensions turns a frame's image bytes into an ImageSource.
 using System.IO;
 using MediaManager.Playback;
 using MediaManager.Video;
@@ -79,39 +78,8 @@ namespace MediaManager.Forms
     public static class ImageSourceExtensions
     {
         /// <summary>
-        /// An ImageSource for a frame: ImageSources pass through; image bytes, streams and image files
-        /// become a StreamImageSource over a copy of the bytes.
+        /// An ImageSource over a frame's image bytes.
         /// </summary>
-        public static ImageSource ToImageSource(this object image)
-        {
-            byte[] bytes;
-            switch (image)
-            {
-                case null:
-                    return null;
-                case ImageSource source:
-                    return source;
-                case byte[] data:
-                    bytes = data;
-                    break;
-                case Stream stream:
-                    using (var copy = new MemoryStream())
-                    {
-                        if (stream.CanSeek)
-                        {
-                            stream.Position = 0;
-                        }
-                        stream.CopyTo(copy);
-                        bytes = copy.ToArray();
-                    }
-                    break;
-                case string path:
-                    bytes = File.ReadAllBytes(path);
-                    break;
-                default:
-                    throw new ArgumentException($"Cannot make an image from {image.GetType().Name}.", nameof(image));
-            }
-            return ImageSource.FromStream(() => new MemoryStream(bytes));
-        }
+        public static ImageSource ToImageSource(this byte[] image) => ImageSource.FromStream(() => new MemoryStream(image));
     }
 }

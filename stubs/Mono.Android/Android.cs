@@ -132,44 +132,23 @@ namespace Android.Graphics.Drawables
     /// </summary>
     public class Drawable
     {
-        public Drawable(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
-
-        public override string ToString() => Name;
     }
 }
 
 namespace Android.Views
 {
-    using Android.Content;
     using Android.Graphics.Drawables;
 
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
         CenterHorizontal = 1,
         Left = 3,
-        Right = 5,
-        CenterVertical = 16,
-        Top = 48,
-        Bottom = 80,
-        Center = 17
+        Bottom = 80
     }
 
     public class View
     {
-        public View(Context context)
-        {
-            Context = context;
-        }
-
-        public Context Context { get; }
-
         public Drawable Background { get; set; }
 
         public int PaddingLeft { get; private set; }
@@ -192,21 +171,11 @@ namespace Android.Views
 
 namespace Android.Widget
 {
-    using Android.Content;
     using Android.Graphics.Drawables;
     using Android.Views;
 
     public class TextView : View
     {
-        public TextView(Context context) : base(context)
-        {
-            Gravity = GravityFlags.Top | GravityFlags.Left;
-        }
-
-        public string Text { get; set; }
-
-        public string Hint { get; set; }
-
         public GravityFlags Gravity { get; set; }
     }
 
@@ -215,11 +184,10 @@ namespace Android.Widget
     /// </summary>
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context)
+        public EditText()
         {
-            Background = new Drawable("edit_text_material");
+            Background = new Drawable();
             SetPadding(12, 10, 12, 14);
-            Gravity = GravityFlags.CenterVertical | GravityFlags.Left;
         }
     }
 }

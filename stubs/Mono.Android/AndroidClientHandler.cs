@@ -23,10 +23,6 @@ namespace Xamarin.Android.Net
             {
                 throw ToJava(socket, request);
             }
-            catch (SocketException socket)
-            {
-                throw ToJava(socket, request);
-            }
             catch (Exception e) when (e is HttpRequestException || e is IOException)
             {
                 throw new Java.IO.IOException(e.InnerException?.Message ?? e.Message, e);

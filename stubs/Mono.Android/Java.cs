@@ -4,16 +4,9 @@ using System;
 
 namespace Java.Lang
 {
-    public class Throwable : System.Exception
+    public class Exception : System.Exception
     {
-        public Throwable(string message, System.Exception innerException = null) : base(message, innerException)
-        {
-        }
-    }
-
-    public class Exception : Throwable
-    {
-        public Exception(string message, System.Exception innerException = null) : base(message, innerException)
+        public Exception(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }
@@ -23,14 +16,7 @@ namespace Java.IO
 {
     public class IOException : Java.Lang.Exception
     {
-        public IOException(string message, System.Exception innerException = null) : base(message, innerException)
-        {
-        }
-    }
-
-    public class InterruptedIOException : IOException
-    {
-        public InterruptedIOException(string message, System.Exception innerException = null) : base(message, innerException)
+        public IOException(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }
@@ -40,28 +26,28 @@ namespace Java.Net
 {
     public class SocketException : Java.IO.IOException
     {
-        public SocketException(string message, System.Exception innerException = null) : base(message, innerException)
+        public SocketException(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }
 
     public class ConnectException : SocketException
     {
-        public ConnectException(string message, System.Exception innerException = null) : base(message, innerException)
+        public ConnectException(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }
 
-    public class SocketTimeoutException : Java.IO.InterruptedIOException
+    public class SocketTimeoutException : Java.IO.IOException
     {
-        public SocketTimeoutException(string message, System.Exception innerException = null) : base(message, innerException)
+        public SocketTimeoutException(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }
 
     public class UnknownHostException : Java.IO.IOException
     {
-        public UnknownHostException(string message, System.Exception innerException = null) : base(message, innerException)
+        public UnknownHostException(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }
@@ -71,7 +57,7 @@ namespace Java.Util.Concurrent
 {
     public class TimeoutException : Java.Lang.Exception
     {
-        public TimeoutException(string message, System.Exception innerException = null) : base(message, innerException)
+        public TimeoutException(string message, System.Exception innerException) : base(message, innerException)
         {
         }
     }

@@ -3,7 +3,6 @@
 // Nothing is drawn.
 using System;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 namespace Octane.Xamarin.Forms.VideoPlayer
@@ -14,35 +13,15 @@ namespace Octane.Xamarin.Forms.VideoPlayer
     public enum FillMode
     {
         ResizeAspect,
-        ResizeAspectFill,
-        Resize
+        ResizeAspectFill
     }
 
     /// <summary>
     /// A video to play: a resource embedded in an assembly.
     /// </summary>
-    public abstract class VideoSource
+    public sealed class VideoSource
     {
-        /// <summary>
-        /// A video embedded as a manifest resource of the given assembly (default: the caller's).
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static VideoSource FromResource(string resource, Assembly assembly = null)
-        {
-            if (string.IsNullOrWhiteSpace(resource))
-            {
-                throw new ArgumentException("A resource name is required.", nameof(resource));
-            }
-            return new ResourceVideoSource(resource, assembly ?? Assembly.GetCallingAssembly());
-        }
-    }
-
-    /// <summary>
-    /// A video held as a manifest resource of an assembly.
-    /// </summary>
-    public sealed class ResourceVideoSource : VideoSource
-    {
-        internal ResourceVideoSource(string resource, Assembly assembly)
+        private VideoSource(string resource, Assembly assembly)
         {
             Resource = resource;
             Assembly = assembly;
@@ -51,6 +30,18 @@ namespace Octane.Xamarin.Forms.VideoPlayer
         public string Resource { get; }
 
         public Assembly Assembly { get; }
+
+        /// <summary>
+        /// A video embedded as a manifest resource of the given assembly.
+        /// </summary>
+        public static VideoSource FromResource(string resource, Assembly assembly)
+        {
+            if (string.IsNullOrWhiteSpace(resource))
+            {
+                throw new ArgumentException("A resource name is required.", nameof(resource));
+            }
+            return new VideoSource(resource, assembly);
+        }
     }
 
     /// <summary>

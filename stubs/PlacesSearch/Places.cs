@@ -11,11 +11,12 @@ using Newtonsoft.Json;
 
 namespace PlacesSearch
 {
+    /// <summary>
+    /// Which kinds of place to find; the app asks for all of them.
+    /// </summary>
     public enum PlaceType
     {
-        All,
-        Cities,
-        Establishment
+        All
     }
 
     public class AutoCompletePrediction
@@ -23,8 +24,6 @@ namespace PlacesSearch
         public string Description { get; set; }
 
         public string Place_ID { get; set; }
-
-        public override string ToString() => Description;
     }
 
     public class AutoCompleteResult
@@ -48,17 +47,11 @@ namespace PlacesSearch
 
         [JsonProperty("lng")]
         public double Longitude { get; set; }
-
-        [JsonProperty("country")]
-        internal string Country { get; set; }
-
-        [JsonProperty("type")]
-        internal string Type { get; set; }
     }
 
     /// <summary>
-    /// Autocomplete over the shipped places: at most five predictions, names starting with the input
-    /// first, then nearest to the bias point.
+    /// Autocomplete over the shipped places: at most five predictions whose name or address holds the
+    /// input, names starting with it first.
     /// </summary>
     public class Places
     {
@@ -66,21 +59,12 @@ namespace PlacesSearch
 
         static readonly Lazy<List<Place>> _all = new Lazy<List<Place>>(Load);
 
-        readonly PlaceType _type;
-        readonly (double Latitude, double Longitude)? _bias;
-        readonly string[] _countries;
-
         /// <param name="apiKey">Not needed: the places are local.</param>
-        /// <param name="components">Country filter such as "country:fr|country:es", or null.</param>
+        /// <param name="type">Always All: every place may match.</param>
+        /// <param name="bias">Always null: no point to rank by nearness.</param>
+        /// <param name="components">Always null: no country filter.</param>
         public Places(string apiKey, PlaceType type, (double Latitude, double Longitude)? bias, string components)
         {
-            _type = type;
-            _bias = bias;
-            _countries = (components ?? string.Empty).Split('|')
-                .Select(c => c.Trim())
-                .Where(c => c.StartsWith("country:", StringComparison.OrdinalIgnoreCase))
-                .Select(c => c.Substring("country:".Length).ToLowerInvariant())
-                .ToArray();
         }
 
         public Task<AutoCompleteResult> GetPlaces(string input)
@@ -89,9 +73,8 @@ namespace PlacesSearch
             var predictions = query.Length == 0
                 ? new List<AutoCompletePrediction>()
                 : _all.Value
-                    .Where(p => Fits(p) && (Fold(p.Name).Contains(query) || Fold(p.FormattedAddress).Contains(query)))
+                    .Where(p => Fold(p.Name).Contains(query) || Fold(p.FormattedAddress).Contains(query))
                     .OrderBy(p => Fold(p.Name).StartsWith(query) ? 0 : 1)
-                    .ThenBy(p => _bias == null ? 0 : Math.Pow(p.Latitude - _bias.Value.Latitude, 2) + Math.Pow(p.Longitude - _bias.Value.Longitude, 2))
                     .Take(MaxPredictions)
                     .Select(p => new AutoCompletePrediction { Description = p.FormattedAddress, Place_ID = p.Place_ID })
                     .ToList();
@@ -104,14 +87,6 @@ namespace PlacesSearch
         public static Task<Place> GetPlace(string placeId, string apiKey)
         {
             return Task.FromResult(_all.Value.FirstOrDefault(p => p.Place_ID == placeId));
-        }
-
-        bool Fits(Place place)
-        {
-            var typeFits = _type == PlaceType.All
-                || (_type == PlaceType.Cities && place.Type == "city")
-                || (_type == PlaceType.Establishment && place.Type == "establishment");
-            return typeFits && (_countries.Length == 0 || _countries.Contains(place.Country));
         }
 
         static string Fold(string text)

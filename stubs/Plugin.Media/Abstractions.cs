@@ -1,7 +1,6 @@
 // Stand-in for Xam.Plugin.Media (the device's gallery and camera): the media interface, the picked file
 // and the option classes the app passes.
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 
 namespace Plugin.Media.Abstractions
@@ -16,11 +15,11 @@ namespace Plugin.Media.Abstractions
 
         bool IsPickVideoSupported { get; }
 
-        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options, CancellationToken token = default);
+        Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
 
-        Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null, CancellationToken token = default);
+        Task<MediaFile> PickPhotoAsync(PickMediaOptions options);
 
-        Task<MediaFile> PickVideoAsync(CancellationToken token = default);
+        Task<MediaFile> PickVideoAsync();
     }
 
     /// <summary>

@@ -21,9 +21,8 @@ namespace Plugin.Media
             set => Volatile.Write(ref _stagedFile, value);
         }
 
-        internal static MediaFile Take(CancellationToken token)
+        internal static MediaFile Take()
         {
-            token.ThrowIfCancellationRequested();
             var path = Interlocked.Exchange(ref _stagedFile, null);
             if (path == null)
             {
@@ -44,6 +43,9 @@ namespace Plugin.Media
         public static IMedia Current => _current.Value;
     }
 
+    /// <summary>
+    /// The device has a camera and a gallery, so every capability is there.
+    /// </summary>
     internal sealed class DeviceMedia : IMedia
     {
         public bool IsCameraAvailable => true;
@@ -54,13 +56,10 @@ namespace Plugin.Media
 
         public bool IsPickVideoSupported => true;
 
-        public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options, CancellationToken token = default)
-            => Task.FromResult(DeviceGallery.Take(token));
+        public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Task.FromResult(DeviceGallery.Take());
 
-        public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null, CancellationToken token = default)
-            => Task.FromResult(DeviceGallery.Take(token));
+        public Task<MediaFile> PickPhotoAsync(PickMediaOptions options) => Task.FromResult(DeviceGallery.Take());
 
-        public Task<MediaFile> PickVideoAsync(CancellationToken token = default)
-            => Task.FromResult(DeviceGallery.Take(token));
+        public Task<MediaFile> PickVideoAsync() => Task.FromResult(DeviceGallery.Take());
     }
 }

@@ -11,13 +11,3 @@ namespace Rg.Plugins.Popup.Pages
     {
     }
 }
-
-namespace Rg.Plugins.Popup.Animations
-{
-    /// <summary>
-    /// The popup's appearing animation (InstructionDialog.xaml declares this namespace but sets none).
-    /// </summary>
-    public class ScaleAnimation
-    {
-    }
-}

@@ -21,7 +21,7 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
             Tabs.CollectionChanged += OnTabsChanged;
         }
 
-        public ObservableCollection<TabItem> Tabs { get; } = new ObservableCollection<TabItem>();
+        public ObservableCollection<UnderlinedTabItem> Tabs { get; } = new ObservableCollection<UnderlinedTabItem>();
 
         public int SelectedIndex
         {
@@ -58,30 +58,12 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
     }
 
     /// <summary>
-    /// A tab of a TabHostView.
-    /// </summary>
-    public abstract class TabItem : ContentView
-    {
-        public static readonly BindableProperty IsSelectedProperty = BindableProperty.Create(
-            nameof(IsSelected), typeof(bool), typeof(TabItem), false,
-            propertyChanged: (bindable, oldValue, newValue) => ((TabItem)bindable).OnAppearanceChanged());
-
-        public bool IsSelected
-        {
-            get => (bool)GetValue(IsSelectedProperty);
-            set => SetValue(IsSelectedProperty, value);
-        }
-
-        internal TapGestureRecognizer SelectTap { get; set; }
-
-        protected abstract void OnAppearanceChanged();
-    }
-
-    /// <summary>
     /// A tab showing a label, underlined while selected (or always, with UnderlineAllTab).
     /// </summary>
-    public class UnderlinedTabItem : TabItem
+    public class UnderlinedTabItem : ContentView
     {
+        public static readonly BindableProperty IsSelectedProperty = Create(nameof(IsSelected), typeof(bool), false);
+
         public static readonly BindableProperty LabelProperty = Create(nameof(Label), typeof(string), null);
 
         public static readonly BindableProperty FontFamilyProperty = Create(nameof(FontFamily), typeof(string), null);
@@ -103,6 +85,14 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
             Content = new Grid { Children = { _label, _underline } };
             OnAppearanceChanged();
         }
+
+        public bool IsSelected
+        {
+            get => (bool)GetValue(IsSelectedProperty);
+            set => SetValue(IsSelectedProperty, value);
+        }
+
+        internal TapGestureRecognizer SelectTap { get; set; }
 
         public string Label
         {
@@ -140,7 +130,7 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
             set => SetValue(UnderlineAllTabProperty, value);
         }
 
-        protected override void OnAppearanceChanged()
+        private void OnAppearanceChanged()
         {
             _label.Text = Label;
             _label.FontFamily = FontFamily;

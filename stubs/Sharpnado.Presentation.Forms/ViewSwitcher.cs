@@ -39,12 +39,6 @@ namespace Sharpnado.Presentation.Forms.CustomViews.Tabs
             ShowSelected();
         }
 
-        protected override void OnRemoved(View view)
-        {
-            base.OnRemoved(view);
-            ShowSelected();
-        }
-
         private void ShowSelected()
         {
             for (var i = 0; i < Children.Count; i++)

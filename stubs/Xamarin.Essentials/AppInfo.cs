@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials (the device's Essentials): AppInfo read from the app's
+// Stand-in for Xamarin.Essentials (the device's Essentials): AppInfo.BuildString read from the app's
 // AndroidManifest.xml in AppContext.BaseDirectory; Launcher and Share shown on the device's screen log.
 using System;
 using System.IO;
@@ -11,19 +11,10 @@ namespace Xamarin.Essentials
     {
         static readonly XNamespace _android = "http://schemas.android.com/apk/res/android";
 
-        public static string PackageName => (string)Manifest().Attribute("package");
-
-        /// <summary>
-        /// android:versionName of the manifest.
-        /// </summary>
-        public static string VersionString => (string)Manifest().Attribute(_android + "versionName");
-
         /// <summary>
         /// android:versionCode of the manifest.
         /// </summary>
-        public static string BuildString => (string)Manifest().Attribute(_android + "versionCode");
-
-        static XElement Manifest() => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        public static string BuildString => (string)XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root.Attribute(_android + "versionCode");
     }
 
     public static class Launcher
@@ -61,11 +52,12 @@ namespace Xamarin.Essentials
             {
                 throw new ArgumentNullException(nameof(request));
             }
-            if (string.IsNullOrEmpty(request.Text) && string.IsNullOrEmpty(request.Uri))
+            if (string.IsNullOrEmpty(request.Text))
             {
-                throw new ArgumentException("Both the Text and Uri are invalid. Make sure to include at least one of them in the request.");
+                throw new ArgumentException("The request has no text to share.");
             }
-            Console.WriteLine($"share: {request.Title} | {(string.IsNullOrEmpty(request.Text) ? request.Uri : request.Text)}");
+            // A text request has no title: the title part of the line stays empty.
+            Console.WriteLine($"share:  | {request.Text}");
             return Task.CompletedTask;
         }
 
@@ -86,20 +78,12 @@ namespace Xamarin.Essentials
 
     public class ShareTextRequest
     {
-        public ShareTextRequest()
-        {
-        }
-
         public ShareTextRequest(string text)
         {
             Text = text;
         }
 
-        public string Title { get; set; }
-
-        public string Text { get; set; }
-
-        public string Uri { get; set; }
+        public string Text { get; }
     }
 
     public class ShareFile
@@ -120,8 +104,8 @@ namespace Xamarin.Essentials
             File = file;
         }
 
-        public string Title { get; set; }
+        public string Title { get; }
 
-        public ShareFile File { get; set; }
+        public ShareFile File { get; }
     }
 }

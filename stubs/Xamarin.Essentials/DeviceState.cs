@@ -37,13 +37,13 @@ namespace Xamarin.Essentials
         public static NetworkAccess NetworkAccess { get; set; } = NetworkAccess.Internet;
     }
 
+    /// <summary>
+    /// The two states the device switches between (offline/online).
+    /// </summary>
     public enum NetworkAccess
     {
-        Unknown = 0,
-        None = 1,
-        Local = 2,
-        ConstrainedInternet = 3,
-        Internet = 4
+        None,
+        Internet
     }
 
     public static class Connectivity

@@ -32,14 +32,6 @@ namespace Xamarin.Essentials
             }
         }
 
-        public bool Contains(string key)
-        {
-            lock (_gate)
-            {
-                return Read().ContainsKey(key);
-            }
-        }
-
         public void Update(Action<Dictionary<string, string>> change)
         {
             lock (_gate)
@@ -63,27 +55,24 @@ namespace Xamarin.Essentials
     {
         static readonly KeyValueFile _store = new KeyValueFile("preferences.json");
 
-        public static bool ContainsKey(string key) => _store.Contains(key);
-
-        public static void Remove(string key) => _store.Update(v => v.Remove(key));
-
         public static void Clear() => _store.Update(v => v.Clear());
 
         public static string Get(string key, string defaultValue) => _store.Get(key) ?? defaultValue;
 
-        public static bool Get(string key, bool defaultValue) => Get(key, defaultValue, bool.Parse);
+        public static long Get(string key, long defaultValue)
+        {
+            var text = _store.Get(key);
+            return text == null ? defaultValue : long.Parse(text, CultureInfo.InvariantCulture);
+        }
 
-        public static int Get(string key, int defaultValue) => Get(key, defaultValue, s => int.Parse(s, CultureInfo.InvariantCulture));
-
-        public static long Get(string key, long defaultValue) => Get(key, defaultValue, s => long.Parse(s, CultureInfo.InvariantCulture));
-
-        public static double Get(string key, double defaultValue) => Get(key, defaultValue, s => double.Parse(s, CultureInfo.InvariantCulture));
-
+        /// <summary>
+        /// Stores the value; null removes the key.
+        /// </summary>
         public static void Set(string key, string value)
         {
             if (value == null)
             {
-                Remove(key);
+                _store.Update(v => v.Remove(key));
             }
             else
             {
@@ -91,19 +80,7 @@ namespace Xamarin.Essentials
             }
         }
 
-        public static void Set(string key, bool value) => Set(key, value.ToString());
-
-        public static void Set(string key, int value) => Set(key, value.ToString(CultureInfo.InvariantCulture));
-
         public static void Set(string key, long value) => Set(key, value.ToString(CultureInfo.InvariantCulture));
-
-        public static void Set(string key, double value) => Set(key, value.ToString("R", CultureInfo.InvariantCulture));
-
-        static T Get<T>(string key, T defaultValue, Func<string, T> parse)
-        {
-            var text = _store.Get(key);
-            return text == null ? defaultValue : parse(text);
-        }
     }
 
     public static class SecureStorage
@@ -132,14 +109,5 @@ namespace Xamarin.Essentials
             _store.Update(v => v[key] = value);
             return Task.CompletedTask;
         }
-
-        public static bool Remove(string key)
-        {
-            var removed = false;
-            _store.Update(v => removed = v.Remove(key));
-            return removed;
-        }
-
-        public static void RemoveAll() => _store.Update(v => v.Clear());
     }
 }

@@ -37,14 +37,11 @@ namespace Xamarin.Forms
 
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
-        public static global::Android.Content.Context Context { get; private set; }
+        static bool _initialized;
 
         public static void Init(global::Android.Content.Context activity, Bundle bundle)
         {
-            Context = activity;
-            if (IsInitialized)
+            if (_initialized)
             {
                 return;
             }
@@ -52,12 +49,11 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, AndroidSystemResources>();
-            var assemblies = AppDomain.CurrentDomain.GetAssemblies().Append(activity.GetType().Assembly).Distinct();
-            foreach (var export in assemblies.SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>()))
+            foreach (var export in AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>()))
             {
                 Platform.Android.Platform.Register(export.ElementType, export.RendererType);
             }
-            IsInitialized = true;
+            _initialized = true;
         }
     }
 
@@ -164,15 +160,15 @@ namespace Xamarin.Forms
     }
 
     /// <summary>
-    /// A 1080 x 2340 phone at 2.75 pixels per unit.
+    /// A 1080 x 1920 phone at 3 pixels per unit: its screen is 360 x 640 units.
     /// </summary>
     sealed class AndroidDeviceInfo : DeviceInfo
     {
-        public override Size PixelScreenSize => new Size(1080, 2340);
+        public override Size PixelScreenSize => new Size(1080, 1920);
 
-        public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 2340 / ScalingFactor);
+        public override Size ScaledScreenSize => new Size(PixelScreenSize.Width / ScalingFactor, PixelScreenSize.Height / ScalingFactor);
 
-        public override double ScalingFactor => 2.75;
+        public override double ScalingFactor => 3;
     }
 
     /// <summary>

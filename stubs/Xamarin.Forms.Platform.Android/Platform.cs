@@ -28,11 +28,6 @@ namespace Xamarin.Forms.Platform.Android
         static AContext _context;
 
         /// <summary>
-        /// The phone's screen (density-independent pixels): the page on screen is laid out to fill it.
-        /// </summary>
-        public static readonly Rectangle Screen = new Rectangle(0, 0, 360, 640);
-
-        /// <summary>
         /// The page on screen.
         /// </summary>
         public static Page ShownPage { get; private set; }
@@ -128,9 +123,10 @@ namespace Xamarin.Forms.Platform.Android
             }
             var stacks = _application.NavigationProxy.ModalStack.Prepend(_application.MainPage).ToList();
             Unrender(_rendered.Where(p => !stacks.Any(root => root == p || root.Navigation.NavigationStack.Contains(p))).ToList());
-            if (page.Bounds != Screen)
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            if (page.Bounds != screen)
             {
-                page.Layout(Screen);
+                page.Layout(screen);
             }
             if (page == ShownPage)
             {
@@ -180,11 +176,11 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         class VisualElementRenderer : IVisualElementRenderer
         {
-            public VisualElement Element { get; private set; }
-
             public global::Android.Views.View View => null;
 
-            public void SetElement(VisualElement element) => Element = element;
+            public void SetElement(VisualElement element)
+            {
+            }
         }
     }
 }

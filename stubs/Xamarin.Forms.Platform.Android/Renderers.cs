@@ -1,7 +1,6 @@
 // Stand-in for the Xamarin.Forms Android renderers: a renderer pairs a Xamarin.Forms view with a native
-// Android view (Control) and keeps it up to date; Entry, Picker and DatePicker draw as an EditText.
+// Android view (Control) made when it gets its element; Entry, Picker and DatePicker draw as an EditText.
 using System;
-using System.ComponentModel;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -14,8 +13,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer
     {
-        VisualElement Element { get; }
-
         global::Android.Views.View View { get; }
 
         void SetElement(VisualElement element);
@@ -37,33 +34,23 @@ namespace Xamarin.Forms.Platform.Android
     public abstract class ViewRenderer<TView, TNativeView> : IVisualElementRenderer
         where TView : View where TNativeView : global::Android.Views.View
     {
+        /// <summary>
+        /// The native views here need nothing from the context.
+        /// </summary>
         protected ViewRenderer(AContext context)
         {
-            Context = context;
         }
-
-        public AContext Context { get; }
 
         public TView Element { get; private set; }
 
         public TNativeView Control { get; private set; }
-
-        VisualElement IVisualElementRenderer.Element => Element;
 
         global::Android.Views.View IVisualElementRenderer.View => Control;
 
         public void SetElement(VisualElement element)
         {
             var oldElement = Element;
-            if (oldElement != null)
-            {
-                oldElement.PropertyChanged -= OnElementPropertyChanged;
-            }
             Element = (TView)element;
-            if (Element != null)
-            {
-                Element.PropertyChanged += OnElementPropertyChanged;
-            }
             OnElementChanged(new ElementChangedEventArgs<TView>(oldElement, Element));
         }
 
@@ -73,19 +60,9 @@ namespace Xamarin.Forms.Platform.Android
             {
                 Control = CreateNativeControl();
             }
-            UpdateControl();
         }
-
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) => UpdateControl();
 
         protected abstract TNativeView CreateNativeControl();
-
-        /// <summary>
-        /// Copies what the element shows to the native view.
-        /// </summary>
-        protected virtual void UpdateControl()
-        {
-        }
     }
 
     public class EntryRenderer : ViewRenderer<Entry, EditText>
@@ -94,16 +71,7 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        protected override EditText CreateNativeControl() => new EditText(Context);
-
-        protected override void UpdateControl()
-        {
-            if (Control != null && Element != null)
-            {
-                Control.Text = Element.Text;
-                Control.Hint = Element.Placeholder;
-            }
-        }
+        protected override EditText CreateNativeControl() => new EditText();
     }
 
     public class PickerRenderer : ViewRenderer<Picker, EditText>
@@ -112,17 +80,7 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        protected override EditText CreateNativeControl() => new EditText(Context);
-
-        protected override void UpdateControl()
-        {
-            if (Control != null && Element != null)
-            {
-                var index = Element.SelectedIndex;
-                Control.Text = index >= 0 && index < Element.Items.Count ? Element.Items[index] : null;
-                Control.Hint = Element.Title;
-            }
-        }
+        protected override EditText CreateNativeControl() => new EditText();
     }
 
     public class DatePickerRenderer : ViewRenderer<DatePicker, EditText>
@@ -131,14 +89,6 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        protected override EditText CreateNativeControl() => new EditText(Context);
-
-        protected override void UpdateControl()
-        {
-            if (Control != null && Element != null)
-            {
-                Control.Text = Element.Date.ToString(Element.Format);
-            }
-        }
+        protected override EditText CreateNativeControl() => new EditText();
     }
 }

@@ -15,31 +15,26 @@ namespace AsyncAwaitBestPractices.MVVM
     }
 
     /// <summary>
-    /// A command whose work is a Task that takes a parameter.
+    /// A command whose work is a Task that takes a parameter (the type of the command property).
     /// </summary>
     public interface IAsyncCommand<T> : ICommand
     {
-        Task ExecuteAsync(T parameter);
     }
 
     /// <summary>
-    /// Shared part: CanExecute and the fire-and-forget start of the work.
+    /// Shared part: the fire-and-forget start of the work; the command can always execute.
     /// </summary>
     public abstract class BaseAsyncCommand : ICommand
     {
-        readonly Func<object, bool> _canExecute;
         readonly Action<Exception> _onException;
-        readonly bool _continueOnCapturedContext;
 
-        protected BaseAsyncCommand(Func<object, bool> canExecute, Action<Exception> onException, bool continueOnCapturedContext)
+        protected BaseAsyncCommand(Action<Exception> onException)
         {
-            _canExecute = canExecute;
             _onException = onException;
-            _continueOnCapturedContext = continueOnCapturedContext;
         }
 
         /// <summary>
-        /// Never raised: no caller changes what CanExecute answers.
+        /// Never raised: without a canExecute delegate the answer never changes.
         /// </summary>
         public event EventHandler CanExecuteChanged
         {
@@ -47,9 +42,9 @@ namespace AsyncAwaitBestPractices.MVVM
             remove { }
         }
 
-        public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
+        public bool CanExecute(object parameter) => true;
 
-        void ICommand.Execute(object parameter) => Start(parameter).SafeFireAndForget(_onException, _continueOnCapturedContext);
+        void ICommand.Execute(object parameter) => Start(parameter).SafeFireAndForget(_onException);
 
         /// <summary>
         /// Starts the work for an ICommand.Execute call (a parameter of the wrong type throws here).
@@ -69,8 +64,8 @@ namespace AsyncAwaitBestPractices.MVVM
     {
         readonly Func<Task> _execute;
 
-        public AsyncCommand(Func<Task> execute, Func<object, bool> canExecute = null, Action<Exception> onException = null, bool continueOnCapturedContext = false)
-            : base(canExecute, onException, continueOnCapturedContext)
+        public AsyncCommand(Func<Task> execute, Action<Exception> onException = null)
+            : base(onException)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
         }
@@ -87,8 +82,8 @@ namespace AsyncAwaitBestPractices.MVVM
     {
         readonly Func<T, Task> _execute;
 
-        public AsyncCommand(Func<T, Task> execute, Func<object, bool> canExecute = null, Action<Exception> onException = null, bool continueOnCapturedContext = false)
-            : base(canExecute, onException, continueOnCapturedContext)
+        public AsyncCommand(Func<T, Task> execute, Action<Exception> onException = null)
+            : base(onException)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
         }
@@ -105,18 +100,7 @@ namespace AsyncAwaitBestPractices.MVVM
             {
                 return Run(() => ExecuteAsync(default));
             }
-            throw new InvalidCommandParameterException(typeof(T), parameter?.GetType());
-        }
-    }
-
-    /// <summary>
-    /// Thrown when a command gets a parameter of the wrong type.
-    /// </summary>
-    public class InvalidCommandParameterException : Exception
-    {
-        public InvalidCommandParameterException(Type expected, Type actual)
-            : base($"Invalid type for parameter. Expected type {expected}, but received type {actual}")
-        {
+            throw new ArgumentException($"Invalid type for parameter. Expected type {typeof(T)}, but received type {parameter?.GetType()}", nameof(parameter));
         }
     }
 }

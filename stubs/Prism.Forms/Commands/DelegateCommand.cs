@@ -53,10 +53,8 @@ namespace Prism.Commands
             remove { }
         }
 
-        public void Execute(T parameter) => _executeMethod(parameter);
-
         bool ICommand.CanExecute(object parameter) => true;
 
-        void ICommand.Execute(object parameter) => Execute(parameter == null ? default : (T)parameter);
+        void ICommand.Execute(object parameter) => _executeMethod(parameter == null ? default : (T)parameter);
     }
 }

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using Microsoft.Extensions.DependencyInjection;
 using Prism.Mvvm;
 using Prism.Navigation;
@@ -13,16 +11,6 @@ using Xamarin.Forms;
 
 namespace Prism.Ioc
 {
-    /// <summary>
-    /// Resolves registered types.
-    /// </summary>
-    public interface IContainerProvider
-    {
-        object Resolve(Type type);
-
-        T Resolve<T>();
-    }
-
     /// <summary>
     /// Takes the registrations of the app and of the platform.
     /// </summary>
@@ -35,14 +23,14 @@ namespace Prism.Ioc
         IContainerRegistry RegisterInstance<T>(T instance);
 
         /// <summary>
-        /// Makes the page reachable by name (default: its class name); its view model is found by convention.
+        /// Makes the page reachable by its class name; its view model is found by convention.
         /// </summary>
-        IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page;
+        IContainerRegistry RegisterForNavigation<TView>() where TView : Page;
 
         /// <summary>
-        /// Makes the page reachable by name with the given view model.
+        /// Makes the page reachable by its class name with the given view model.
         /// </summary>
-        IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page where TViewModel : class;
+        IContainerRegistry RegisterForNavigation<TView, TViewModel>() where TView : Page where TViewModel : class;
     }
 
     /// <summary>
@@ -56,13 +44,12 @@ namespace Prism.Ioc
     /// <summary>
     /// Collects the registrations and builds the ServiceProvider when something is first resolved.
     /// </summary>
-    internal sealed class PrismContainer : IContainerRegistry, IContainerProvider
+    internal sealed class PrismContainer : IContainerRegistry
     {
         readonly IServiceCollection _services = new ServiceCollection();
         readonly Dictionary<string, Type> _pages = new Dictionary<string, Type>();
         readonly Dictionary<Type, Type> _viewModels = new Dictionary<Type, Type>();
         readonly ConcurrentDictionary<Type, Type> _conventionCache = new ConcurrentDictionary<Type, Type>();
-        readonly ConditionalWeakTable<Element, object> _wired = new ConditionalWeakTable<Element, object>();
         readonly object _lock = new object();
         ServiceProvider _provider;
 
@@ -85,31 +72,23 @@ namespace Prism.Ioc
 
         internal IContainerRegistry RegisterFactory<T>(Func<IServiceProvider, object> factory) => Add(ServiceDescriptor.Transient(typeof(T), factory));
 
-        public IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page
+        public IContainerRegistry RegisterForNavigation<TView>() where TView : Page
         {
             lock (_lock)
             {
-                _pages[name ?? typeof(TView).Name] = typeof(TView);
+                _pages[typeof(TView).Name] = typeof(TView);
             }
             return this;
         }
 
-        public IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page where TViewModel : class
+        public IContainerRegistry RegisterForNavigation<TView, TViewModel>() where TView : Page where TViewModel : class
         {
             lock (_lock)
             {
                 _viewModels[typeof(TView)] = typeof(TViewModel);
             }
-            return RegisterForNavigation<TView>(name);
+            return RegisterForNavigation<TView>();
         }
-
-        public object Resolve(Type type)
-        {
-            var provider = Provider;
-            return provider.GetService(type) ?? (type.IsAbstract ? provider.GetRequiredService(type) : ActivatorUtilities.CreateInstance(provider, type));
-        }
-
-        public T Resolve<T>() => (T)Resolve(typeof(T));
 
         IContainerRegistry Add(ServiceDescriptor descriptor)
         {
@@ -147,37 +126,22 @@ namespace Prism.Ioc
         }
 
         /// <summary>
-        /// Gives the view its own view model (explicit pair, else convention), with an INavigationService
-        /// for the page the view sits on. Does nothing when there is no view model or it already has one.
+        /// Gives the page its view model (explicit pair, else convention), with an INavigationService for
+        /// the page. Does nothing when there is no view model.
         /// </summary>
         internal void Autowire(Element view)
         {
             var viewModelType = GetViewModelType(view.GetType());
-            lock (_wired)
+            if (viewModelType == null)
             {
-                if (viewModelType == null || _wired.TryGetValue(view, out _))
-                {
-                    return;
-                }
-                _wired.Add(view, null);
+                return;
             }
             var navigation = new PageNavigationService(this, view);
             var takesNavigation = viewModelType.GetConstructors().Any(c => c.GetParameters().Any(p => p.ParameterType == typeof(INavigationService)));
-            var viewModel = takesNavigation
+            view.BindingContext = takesNavigation
                 ? ActivatorUtilities.CreateInstance(Provider, viewModelType, navigation)
                 : ActivatorUtilities.CreateInstance(Provider, viewModelType);
-            lock (_wired)
-            {
-                _wired.Remove(view);
-                _wired.Add(view, viewModel);
-            }
-            view.BindingContext = viewModel;
         }
-
-        /// <summary>
-        /// True when the element's BindingContext is a view model it was given by autowiring.
-        /// </summary>
-        internal bool HasOwnViewModel(Element element) => _wired.TryGetValue(element, out var viewModel) && ReferenceEquals(viewModel, element.BindingContext);
 
         Type GetViewModelType(Type viewType)
         {
@@ -192,45 +156,13 @@ namespace Prism.Ioc
         }
 
         /// <summary>
-        /// Views.X -> ViewModels.XViewModel (XModel when X ends in View; XViewModel for XPage too), in the
-        /// view's assembly; failing that the same class name in any ViewModels namespace of that assembly.
+        /// Views.X -> ViewModels.XViewModel (XModel first when X ends in View), in the view's assembly.
         /// </summary>
         static Type FindByConvention(Type viewType)
         {
             var fullName = viewType.FullName.Replace(".Views.", ".ViewModels.");
-            var names = new List<string>();
-            if (fullName.EndsWith("View"))
-            {
-                names.Add(fullName + "Model");
-            }
-            names.Add(fullName + "ViewModel");
-            if (fullName.EndsWith("Page") && fullName.Length > 4)
-            {
-                names.Add(fullName.Substring(0, fullName.Length - 4) + "ViewModel");
-            }
-            var assembly = viewType.Assembly;
-            var found = names.Select(n => assembly.GetType(n)).FirstOrDefault(t => t != null);
-            if (found != null || assembly == typeof(Page).Assembly)
-            {
-                return found;
-            }
-            var shortNames = names.Select(n => n.Substring(n.LastIndexOf('.') + 1)).ToList();
-            return LoadableTypes(assembly)
-                .Where(t => t.Namespace != null && (t.Namespace.EndsWith(".ViewModels") || t.Namespace.Contains(".ViewModels.")) && shortNames.Contains(t.Name))
-                .OrderBy(t => shortNames.IndexOf(t.Name))
-                .FirstOrDefault();
-        }
-
-        static IEnumerable<Type> LoadableTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(t => t != null);
-            }
+            var names = fullName.EndsWith("View") ? new[] { fullName + "Model", fullName + "ViewModel" } : new[] { fullName + "ViewModel" };
+            return names.Select(n => viewType.Assembly.GetType(n)).FirstOrDefault(t => t != null);
         }
     }
 }

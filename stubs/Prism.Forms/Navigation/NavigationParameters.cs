@@ -19,10 +19,8 @@ namespace Prism.Navigation
     /// <summary>
     /// Values handed from one page to the next.
     /// </summary>
-    public interface INavigationParameters : IEnumerable<KeyValuePair<string, object>>
+    public interface INavigationParameters
     {
-        int Count { get; }
-
         object this[string key] { get; }
 
         void Add(string key, object value);
@@ -35,15 +33,14 @@ namespace Prism.Navigation
     }
 
     /// <summary>
-    /// Ordered key/value list (keys are case-sensitive); also carries the navigation mode.
+    /// Ordered key/value list (keys are case-sensitive); also carries the navigation mode. Enumerable so
+    /// that a collection initializer fills it.
     /// </summary>
-    public class NavigationParameters : INavigationParameters
+    public class NavigationParameters : INavigationParameters, IEnumerable<KeyValuePair<string, object>>
     {
         readonly List<KeyValuePair<string, object>> _entries = new List<KeyValuePair<string, object>>();
 
         internal NavigationMode Mode { get; set; } = NavigationMode.New;
-
-        public int Count => _entries.Count;
 
         /// <summary>
         /// The value of the key, or null when it is missing.
@@ -60,7 +57,7 @@ namespace Prism.Navigation
         public T GetValue<T>(string key) => TryGetValue(key, out T value) ? value : default;
 
         /// <summary>
-        /// True with the value when the key is present and its value is a T (or converts to one).
+        /// True with the value when the key's first entry holds a T (or null, for a T that takes null).
         /// </summary>
         public bool TryGetValue<T>(string key, out T value)
         {
@@ -72,24 +69,7 @@ namespace Prism.Navigation
                     value = typed;
                     return true;
                 }
-                if (entry.Value == null)
-                {
-                    return default(T) == null;
-                }
-                var target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-                if (entry.Value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
-                {
-                    try
-                    {
-                        value = (T)(target.IsEnum ? Enum.Parse(target, entry.Value.ToString()) : Convert.ChangeType(entry.Value, target));
-                        return true;
-                    }
-                    catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
-                    {
-                        return false;
-                    }
-                }
-                return false;
+                return entry.Value == null && default(T) == null;
             }
             return false;
         }
@@ -99,19 +79,11 @@ namespace Prism.Navigation
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>
-        /// The parameters of one navigation, marked with its mode (copied when they are another implementation).
+        /// The parameters of one navigation (new ones when none are given), marked with its mode.
         /// </summary>
         internal static NavigationParameters For(INavigationParameters given, NavigationMode mode)
         {
-            var parameters = given as NavigationParameters;
-            if (parameters == null)
-            {
-                parameters = new NavigationParameters();
-                foreach (var entry in given ?? Enumerable.Empty<KeyValuePair<string, object>>())
-                {
-                    parameters.Add(entry.Key, entry.Value);
-                }
-            }
+            var parameters = (NavigationParameters)given ?? new NavigationParameters();
             parameters.Mode = mode;
             return parameters;
         }
@@ -148,8 +120,6 @@ namespace Prism.Navigation
         public bool Success => Exception == null;
 
         public Exception Exception { get; }
-
-        public override string ToString() => Success ? "Navigation succeeded" : $"Navigation failed: {Exception}";
     }
 
     /// <summary>

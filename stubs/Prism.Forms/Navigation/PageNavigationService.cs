@@ -22,9 +22,7 @@ namespace Prism.Navigation
 
         Task<INavigationResult> GoBackAsync();
 
-        Task<INavigationResult> GoBackAsync(INavigationParameters parameters);
-
-        Task<INavigationResult> GoBackToRootAsync(INavigationParameters parameters = null);
+        Task<INavigationResult> GoBackToRootAsync();
     }
 
     internal sealed class PageNavigationService : INavigationService
@@ -81,18 +79,16 @@ namespace Prism.Navigation
             });
         }
 
-        public Task<INavigationResult> GoBackAsync() => GoBackAsync(null);
-
-        public Task<INavigationResult> GoBackAsync(INavigationParameters parameters)
+        public Task<INavigationResult> GoBackAsync()
         {
-            return RunAsync(() => GoBackOnceAsync(NavigationParameters.For(parameters, NavigationMode.Back)));
+            return RunAsync(() => GoBackOnceAsync(NavigationParameters.For(null, NavigationMode.Back)));
         }
 
-        public Task<INavigationResult> GoBackToRootAsync(INavigationParameters parameters = null)
+        public Task<INavigationResult> GoBackToRootAsync()
         {
             return RunAsync(async () =>
             {
-                var p = NavigationParameters.For(parameters, NavigationMode.Back);
+                var p = NavigationParameters.For(null, NavigationMode.Back);
                 var navigation = NavigationPageOf(Page) ?? throw new InvalidOperationException("The page is not in a NavigationPage.");
                 var removed = navigation.Navigation.NavigationStack.Skip(1).Reverse().ToList();
                 if (removed.Count == 0)
@@ -107,7 +103,7 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// Failures become the result; the page on screen is announced afterwards.
+        /// Failures become the result.
         /// </summary>
         static async Task<INavigationResult> RunAsync(Func<Task> navigation)
         {
@@ -119,10 +115,6 @@ namespace Prism.Navigation
             catch (Exception e)
             {
                 return new NavigationResult(e);
-            }
-            finally
-            {
-                PrismApplication.AnnounceCurrentPage();
             }
         }
 
@@ -238,10 +230,7 @@ namespace Prism.Navigation
                 {
                     created.Popped += OnPopped;
                 }
-                foreach (var viewModel in ViewModelsOf(page))
-                {
-                    (viewModel as IInitialize)?.Initialize(p);
-                }
+                (ViewModelOf(page) as IInitialize)?.Initialize(p);
                 if (host != null && !(page is NavigationPage) && !IsPopup(page))
                 {
                     await host.PushAsync(page, false);
@@ -296,7 +285,6 @@ namespace Prism.Navigation
             NavigatedFrom(e.Page, p);
             NavigatedTo(((NavigationPage)sender).CurrentPage, p);
             Destroy(e.Page);
-            PrismApplication.AnnounceCurrentPage();
         }
 
         /// <summary>
@@ -312,7 +300,6 @@ namespace Prism.Navigation
             NavigatedFrom(e.Modal, p);
             NavigatedTo(PrismApplication.CurrentPage, p);
             Destroy(e.Modal);
-            PrismApplication.AnnounceCurrentPage();
         }
 
         /// <summary>
@@ -329,21 +316,9 @@ namespace Prism.Navigation
             }
         }
 
-        static void NavigatedFrom(Page page, INavigationParameters p)
-        {
-            foreach (var viewModel in ViewModelsOf(Visible(page)))
-            {
-                (viewModel as INavigationAware)?.OnNavigatedFrom(p);
-            }
-        }
+        static void NavigatedFrom(Page page, INavigationParameters p) => (ViewModelOf(Visible(page)) as INavigationAware)?.OnNavigatedFrom(p);
 
-        static void NavigatedTo(Page page, INavigationParameters p)
-        {
-            foreach (var viewModel in ViewModelsOf(Visible(page)))
-            {
-                (viewModel as INavigationAware)?.OnNavigatedTo(p);
-            }
-        }
+        static void NavigatedTo(Page page, INavigationParameters p) => (ViewModelOf(Visible(page)) as INavigationAware)?.OnNavigatedTo(p);
 
         static void Destroy(Page page)
         {
@@ -353,13 +328,13 @@ namespace Prism.Navigation
                 navigation.Navigation.NavigationStack.Reverse().ToList().ForEach(Destroy);
                 return;
             }
-            foreach (var viewModel in ViewModelsOf(page))
-            {
-                (viewModel as IDestructible)?.Destroy();
-            }
+            (ViewModelOf(page) as IDestructible)?.Destroy();
         }
 
-        static Page Visible(Page page)
+        /// <summary>
+        /// The page itself, or inside a NavigationPage its current page.
+        /// </summary>
+        internal static Page Visible(Page page)
         {
             while (page is NavigationPage navigation && navigation.CurrentPage != null)
             {
@@ -369,32 +344,11 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// The page's own view model and those of its child views that were autowired.
+        /// The page's own view model (not one it inherits from its parent), or null.
         /// </summary>
-        static List<object> ViewModelsOf(Page page)
+        static object ViewModelOf(Page page)
         {
-            var viewModels = new List<object>();
-            if (page?.BindingContext != null && !ReferenceEquals(page.BindingContext, page.Parent?.BindingContext))
-            {
-                viewModels.Add(page.BindingContext);
-            }
-            var container = ContainerLocator.Current;
-            void Collect(Element element)
-            {
-                foreach (var child in element.LogicalChildren.Where(c => !(c is Page)))
-                {
-                    if (container != null && container.HasOwnViewModel(child) && !viewModels.Contains(child.BindingContext))
-                    {
-                        viewModels.Add(child.BindingContext);
-                    }
-                    Collect(child);
-                }
-            }
-            if (page != null)
-            {
-                Collect(page);
-            }
-            return viewModels;
+            return page?.BindingContext != null && !ReferenceEquals(page.BindingContext, page.Parent?.BindingContext) ? page.BindingContext : null;
         }
 
         static NavigationPage NavigationPageOf(Element element)
