@@ -36,9 +36,9 @@ namespace Android.OS
         public bool IsCurrentThread => _thread == Thread.CurrentThread;
 
         /// <summary>
-        /// Raised on the main thread after each message that leaves the queue empty.
+        /// Raised on the main thread after each message, as the device draws the screen after it.
         /// </summary>
-        public event Action Idle;
+        public event Action MessageHandled;
 
         public void Post(Action action) => _queue.Add(action);
 
@@ -81,10 +81,7 @@ namespace Android.OS
                 try
                 {
                     action();
-                    if (_queue.Count == 0)
-                    {
-                        Idle?.Invoke();
-                    }
+                    MessageHandled?.Invoke();
                 }
                 catch (Exception e)
                 {

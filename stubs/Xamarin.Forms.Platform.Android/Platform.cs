@@ -50,7 +50,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (_application == null)
             {
-                Looper.MainLooper.Idle += Refresh;
+                Looper.MainLooper.MessageHandled += Refresh;
             }
             else
             {
@@ -85,7 +85,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// A change on the main thread is looked at when the loop goes idle; one from elsewhere wakes it.
+        /// A change on the main thread is looked at when its message ends; one from elsewhere wakes the loop.
         /// </summary>
         static void OnChanged(object sender, EventArgs e)
         {

@@ -9,11 +9,13 @@ using Xunit;
 namespace GarreTra.Tests
 {
     /// <summary>
-    /// The server stand-in, started once per test run on a free loopback port and stopped with the run.
+    /// The server stand-in, started once per test run on a free loopback port and stopped when the device
+    /// tests end.
     /// </summary>
-    public static class TestServer
+    public sealed class TestServer : IDisposable
     {
         static readonly Lazy<string> _url = new Lazy<string>(Start);
+        static Process _server;
 
         /// <summary>
         /// The API base URI the app is pointed at (GARRETRA_API_URL).
@@ -23,13 +25,12 @@ namespace GarreTra.Tests
         static string Start()
         {
             var output = AppContext.BaseDirectory.Replace(Path.Combine("tests", "GarreTra.Tests"), Path.Combine("stubs", "GarreTraServer")).Replace("GarreTra.Tests", "GarreTraServer");
-            var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(output, "GarreTraServer.dll")}\" --urls http://127.0.0.1:0")
+            var server = _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(output, "GarreTraServer.dll")}\" --urls http://127.0.0.1:0")
             {
                 WorkingDirectory = output,
                 RedirectStandardOutput = true,
                 UseShellExecute = false
             });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill(true);
             string line;
             while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("Now listening on: "))
             {
@@ -37,6 +38,12 @@ namespace GarreTra.Tests
             Assert.NotNull(line);
             System.Threading.Tasks.Task.Run(() => server.StandardOutput.ReadToEnd());
             return line.Substring(line.IndexOf("http")).Trim() + "/v1/";
+        }
+
+        public void Dispose()
+        {
+            _server?.Kill(true);
+            _server?.WaitForExit();
         }
     }
 

@@ -22,10 +22,10 @@ namespace GarreTra.Tests
 {
     /// <summary>
     /// Tests that drive the phone (one app on one main thread per process, console and settings shared) run
-    /// alone, one after another.
+    /// alone, one after another; the server stand-in is stopped when they end.
     /// </summary>
     [CollectionDefinition("Device", DisableParallelization = true)]
-    public class DeviceCollection
+    public class DeviceCollection : ICollectionFixture<TestServer>
     {
     }
 
