@@ -372,6 +372,7 @@ namespace AndroidDevice
                 case Picker picker: return $"picker: {Name(picker)} | {picker.Title} | {(picker.SelectedIndex < 0 ? null : picker.Items[picker.SelectedIndex])}";
                 case DatePicker date: return $"date: {Name(date)} | {date.Date:yyyy-MM-dd}";
                 case CheckBox check: return $"check: {Name(check)} | {(check.IsChecked ? "on" : "off")}";
+                case WebView web: return $"web: {(web.Source as UrlWebViewSource)?.Url}";
                 case View view when view.GestureRecognizers.Count > 0 && ImageName(view) != null: return $"image: {ImageName(view)}";
                 default: return null;
             }

@@ -6,7 +6,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 using Xunit;
 using XPlatform = Xamarin.Forms.Platform.Android.Platform;
 
@@ -41,9 +40,7 @@ namespace GarreTra.Tests
             AssertScreen("PreLoginPage");
             Do("tap Sign in to your account", "tap Forgot Password?");
             AssertScreen("ForgotPassword");
-            string source = null;
-            Phone.OnMain(() => source = (XPlatform.ShownPage.Descendants().OfType<WebView>().Single().Source as UrlWebViewSource)?.Url);
-            Assert.Equal(BaseFactory.GetForgotPassword(), source);
+            Assert.True(Feed.Shows(Phone, $"web: {BaseFactory.GetForgotPassword()}"));
 
             Do("back");
             AssertScreen("LoginPage");
