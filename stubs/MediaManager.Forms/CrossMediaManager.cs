@@ -218,15 +218,23 @@ namespace MediaManager
         {
             lock (_gate)
             {
-                _generation++;
-                _source = null;
-                _loaded = false;
-                _playWhenLoaded = false;
-                _startPosition = TimeSpan.Zero;
-                _duration = TimeSpan.Zero;
-                _clock.Reset();
+                Reset(null, false);
             }
             ChangeState(MediaPlayerState.Stopped);
+        }
+
+        /// <summary>
+        /// Under the lock: forgets the current source for another one; returns the new generation.
+        /// </summary>
+        int Reset(string uri, bool play)
+        {
+            _source = uri;
+            _loaded = false;
+            _playWhenLoaded = play;
+            _startPosition = TimeSpan.Zero;
+            _duration = TimeSpan.Zero;
+            _clock.Reset();
+            return ++_generation;
         }
 
         /// <summary>
@@ -238,13 +246,7 @@ namespace MediaManager
             int generation;
             lock (_gate)
             {
-                generation = ++_generation;
-                _source = uri;
-                _loaded = false;
-                _playWhenLoaded = play;
-                _startPosition = TimeSpan.Zero;
-                _duration = TimeSpan.Zero;
-                _clock.Reset();
+                generation = Reset(uri, play);
             }
             ChangeState(MediaPlayerState.Loading);
             TimeSpan duration;
