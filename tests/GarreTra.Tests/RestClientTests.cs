@@ -51,6 +51,8 @@ namespace GarreTra.Tests
         {
             var form = new HttpRequestMessage().SetContent(new Dictionary<string, string> { ["a"] = "1", ["b"] = "2" }, "application/x-www-form-urlencoded");
             Assert.Equal("a=1&b=2", await form.Content.ReadAsStringAsync());
+            var encoded = new HttpRequestMessage().SetContent(new Dictionary<string, string> { ["name"] = "Ann & Bo=é" }, "application/x-www-form-urlencoded");
+            Assert.Equal("name=Ann+%26+Bo%3D%C3%A9", await encoded.Content.ReadAsStringAsync());
             Assert.Null(new HttpRequestMessage().SetContent(new { a = 1 }, "application/x-www-form-urlencoded").Content);
             Assert.Null(new HttpRequestMessage().SetContent(new { a = 1 }, "text/plain").Content);
             var json = new HttpRequestMessage().SetContent(new { a = (string)null, b = 2 }, "application/json", new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Net.Http.Headers;
@@ -43,10 +44,10 @@ namespace Norberex.RestClient.Services
                 case "application/x-www-form-urlencoded":
 
                     // Form data must be a Dictionary<string, string>, and any other type gives no
-                    // body. Pairs are joined as written, so a=1 and b=2 become "a=1&b=2".
+                    // body. Pairs are URL-encoded and joined, so a=1 and b=2 become "a=1&b=2".
                     if (content is Dictionary<string, string> d)
                     {
-                        var formContentString = string.Join("&", d.Select(data => string.Format("{0}={1}", data.Key, data.Value)));
+                        var formContentString = string.Join("&", d.Select(data => string.Format("{0}={1}", WebUtility.UrlEncode(data.Key), WebUtility.UrlEncode(data.Value))));
                         httpRequest.Content = new StringContent(formContentString, Encoding.UTF8, "application/x-www-form-urlencoded");
                     }
 

@@ -52,11 +52,19 @@ namespace Norberex.RestClient.Services
             using (request)
             {
                 // ResponseHeadersRead completes once the headers arrive, so the caller reads the
-                // body later from the returned response.
-                var response = await this.Client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
-                // With disposeOnFinish the Client becomes null, so the next call creates a new
-                // one.
-                this.Client = this.Client.Dispose(disposeOnFinish);
+                // body later from the returned response; a client disposed on finish reads the
+                // whole body first.
+                HttpResponseMessage response;
+                try
+                {
+                    response = await this.Client.SendAsync(request, disposeOnFinish ? HttpCompletionOption.ResponseContentRead : HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+                }
+                finally
+                {
+                    // With disposeOnFinish the Client becomes null, so the next call creates a new
+                    // one.
+                    this.Client = this.Client.Dispose(disposeOnFinish);
+                }
                 return response;
             }
         }
