@@ -12,7 +12,7 @@ namespace GarreTraServer
     public record UserOut(long Id, string Username, string Name, string Mobile, DateTime? Dob, string Email, long? CountryId,
         string ProfilePicture, string AccessToken = null);
 
-    public record VideoOut(long Id, string Type, long UserId, string ProfilePicture, string Username, long Latitude, long Longitude, string Place,
+    public record VideoOut(long Id, string Type, long UserId, string ProfilePicture, string Username, double Latitude, double Longitude, string Place,
         string Video, string Caption, long Votes, bool IsVoted, DateTime AddedDate, long? ChallengeId, string ChallengeTitle, string Url,
         string TinyUrl, string Approval, string Image, bool IsUserFlagged, long? Position = null, DateTime? VotingStarts = null, DateTime? VotingEnds = null);
 
@@ -39,7 +39,7 @@ namespace GarreTraServer
 
     public record PushIn(string Platform, string Token, string EndpointArn);
 
-    public record SubmitIn(long ChallengeId, string Video, string Image, string Caption, string Place, long Latitude, long Longitude);
+    public record SubmitIn(long ChallengeId, string Video, string Image, string Caption, string Place, double Latitude, double Longitude);
 
     public record FlagIn(long VideoId, long ReasonId, string Description);
 

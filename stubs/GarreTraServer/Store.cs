@@ -41,7 +41,8 @@ namespace GarreTraServer
 
     public class Video
     {
-        public long Id, UserId, Latitude, Longitude, Clicks, Impressions;
+        public long Id, UserId, Clicks, Impressions;
+        public double Latitude, Longitude;
         public long? ChallengeId;
         public string Type = "Video", Caption, Place, Media, Image, Url, TinyUrl, Approval = "Approved";
         public DateTime AddedDate = DateTime.UtcNow;
@@ -236,7 +237,7 @@ namespace GarreTraServer
 
         private record SeedUser(long Id, string Username, string Password, string Name, string Email, string Mobile, DateTime? Dob, long? CountryId, string Color);
 
-        private record SeedVideo(long UserId, long? ChallengeId, string Type, string Url, int Clip, string Caption, string Place, long Latitude,
-            long Longitude, double DaysAgo, string Approval, List<long> Voters);
+        private record SeedVideo(long UserId, long? ChallengeId, string Type, string Url, int Clip, string Caption, string Place, double Latitude,
+            double Longitude, double DaysAgo, string Approval, List<long> Voters);
     }
 }

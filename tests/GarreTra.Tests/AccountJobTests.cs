@@ -104,9 +104,18 @@ namespace GarreTra.Tests
 
             Do($"stage {photo}", "tap camera", "answer Gallery");
             Assert.True(Phone.WaitFor(() => ViewModel<SignupStep2ViewModel>().ProfilePicture?.StartsWith(TestServer.Url.Replace("v1/", "files/")) == true));
+            var first = ViewModel<SignupStep2ViewModel>().ProfilePicture;
+            Do($"stage {photo}", "tap camera", "answer Gallery");
+            Assert.True(Phone.WaitFor(() => ViewModel<SignupStep2ViewModel>().ProfilePicture is string p && p.StartsWith("http") && p != first));
             Do("type Full Name Ann Newcomer", $"type UserName {username}");
             Assert.True(Phone.WaitFor(() => ViewModel<SignupStep2ViewModel>().ShowTick));
             Do("type Email ann@example.test", "type Mobile Number 0612345678", "tap Next");
+            AssertScreen("SignupStep3");
+            Do("back", "type UserName demo");
+            Assert.True(Phone.WaitFor(() => !ViewModel<SignupStep2ViewModel>().ShowTick));
+            Do($"type UserName {username}");
+            Assert.True(Phone.WaitFor(() => ViewModel<SignupStep2ViewModel>().ShowTick));
+            Do("tap Next");
             AssertScreen("SignupStep3");
 
             Do("type Password secret12", "type Confirm Password secret1");

@@ -141,7 +141,7 @@ namespace GarreTra.Tests
             AssertScreen("ProfilePage");
 
             var video = Feed.Video(caption);
-            Assert.Equal(("Barcelona, Spain", 41L, 2L, 1L), ((string)video["place"], (long)video["latitude"], (long)video["longitude"], (long)video["challengeId"]));
+            Assert.Equal(("Barcelona, Spain", 41.385064, 2.173404, 1L), ((string)video["place"], (double)video["latitude"], (double)video["longitude"], (long)video["challengeId"]));
             Assert.Equal(1.5, FFProbe.Analyse(new Uri((string)video["video"])).Duration.TotalSeconds, 0.1);
             Assert.EndsWith(".png", (string)video["image"]);
         }

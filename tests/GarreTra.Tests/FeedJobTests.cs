@@ -80,6 +80,7 @@ namespace GarreTra.Tests
             LogIn();
             var total = (int)Feed.Api("Videos/list/0/1")["totalCount"];
             Assert.True(Phone.WaitFor(() => Cards() == 20));
+            Do("offline", "swipe up", "wait 1", "online");
             for (var i = 0; i < total / 20 + 1; i++)
             {
                 Do("swipe up", "wait 1");
@@ -155,6 +156,8 @@ namespace GarreTra.Tests
             Assert.True(Phone.WaitFor(() => Count("player: playing") == 2));
             Do("tap replay_white");
             Assert.True(Phone.WaitFor(() => Count("player: playing") == 3));
+            Do("wait 1");
+            Assert.True(Phone.WaitFor(() => model.VideoProgress > 0, 2));
         }
 
         [Fact]
@@ -226,8 +229,10 @@ namespace GarreTra.Tests
             AssertScreen("ReportDialog");
             AssertShows("label: Other");
 
-            Do("tap Other", "tap Submit");
-            Assert.Equal("alert: Error | Please enter the additional info | OK", AssertLog("alert:"));
+            Do("tap Submit");
+            AssertLog("alert: Error | Required field | OK");
+            Do("answer OK", "tap Other", "tap Submit");
+            AssertLog("alert: Error | Please enter the additional info | OK");
             Do("answer OK", "tap Spam", "tap Submit");
             AssertLog("alert: Successful");
             Do("answer OK");

@@ -34,6 +34,10 @@ namespace GarreTra.Tests
             var pages = 0;
             Phone.OnMain(() => pages = Platform.ShownPage.Navigation.NavigationStack.Count);
             Assert.Equal(1, pages);
+
+            before = Phone.Log.Count;
+            Do("offline", $"open {Link}");
+            Assert.True(Phone.WaitFor(() => Phone.Screen == "HomePage" && Phone.Log.Skip(before).Contains("loading: hidden")), string.Join("\n", Phone.Log.Skip(before)));
         }
 
         [Fact]

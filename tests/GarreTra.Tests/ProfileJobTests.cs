@@ -123,7 +123,10 @@ namespace GarreTra.Tests
             Do("tap Settings", "tap Edit Profile");
             AssertScreen("UpdateInfo");
             Assert.True(Phone.WaitFor(() => ViewModel<UpdateInfoViewModel>().SelectedNationality != null));
-            Do($"stage {photo}", "tap camera", "answer Gallery");
+            var before = Phone.Log.Count;
+            Do("offline", $"stage {photo}", "tap camera", "answer Gallery");
+            Assert.True(Phone.WaitFor(() => Phone.Log.Skip(before).LastOrDefault(l => l.StartsWith("loading:")) == "loading: hidden"));
+            Do("online", $"stage {photo}", "tap camera", "answer Gallery");
             Assert.True(Phone.WaitFor(() => ViewModel<UpdateInfoViewModel>().ProfilePicture?.StartsWith(TestServer.Url.Replace("v1/", "files/")) == true));
             var picture = ViewModel<UpdateInfoViewModel>().ProfilePicture;
             Do("type Full Name Pat Renamed", "date DatePickerCont 1988-02-03", "pick NationalityPicker Canada", "type Mobile Number 0699999999", "tap Save");

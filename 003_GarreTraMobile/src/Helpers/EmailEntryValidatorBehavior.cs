@@ -88,6 +88,9 @@ namespace GarreTra.Mobile.Helpers
         /// </summary>
         void UpdateValidation()
         {
+            // Before the behavior is attached there is no entry to colour yet.
+            if (control == null)
+                return;
             if (!IsValid)
             {
                 control.PlaceholderColor = Color.Red;

@@ -53,7 +53,7 @@ namespace GarreTra.Mobile.Helpers
             {
                 if (control != null)
                 {
-                    if (string.IsNullOrEmpty(control.Text))
+                    if (string.IsNullOrWhiteSpace(control.Text))
                     {
                         IsValid = false;
                     }
@@ -85,6 +85,9 @@ namespace GarreTra.Mobile.Helpers
 
         void UpdateValidation()
         {
+            // Before the behavior is attached there is no entry to colour yet.
+            if (control == null)
+                return;
             if (!IsValid)
             {
                 control.PlaceholderColor = Color.Red;

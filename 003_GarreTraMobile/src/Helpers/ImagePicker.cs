@@ -31,7 +31,7 @@ namespace GarreTra.Mobile.Helpers
                 var selection = await PageDialogService.DisplayActionSheetAsync(Resources.AppResources.imagesource, Resources.AppResources.cancel, null,
                 new string[] { Resources.AppResources.camera, Resources.AppResources.gallery });
 
-                if (selection == Resources.AppResources.cancel)
+                if (selection == null || selection == Resources.AppResources.cancel)
                 {
                     response.StatusCode = "300";
                     response.Message = "Photo Selection Cancelled";
@@ -52,7 +52,10 @@ namespace GarreTra.Mobile.Helpers
                         {
                             // With a null maxFileSize the lifted comparison is false, so there is
                             // no limit. An oversized photo is still returned in Data.
-                            if (photo.GetStream().Length is var s && s > maxFileSize)
+                            long s;
+                            using (var stream = photo.GetStream())
+                                s = stream.Length;
+                            if (s > maxFileSize)
                             {
                                 response.Data = photo;
                                 response.StatusCode = "101";
@@ -100,9 +103,9 @@ namespace GarreTra.Mobile.Helpers
                     return response;
                 }
 
-                response.StatusCode = "502";
-                response.Message = Resources.AppResources.CameraUnavailable;
+                response.Message = Resources.AppResources.GalleryUnavailable;
                 response.StatusCode = "GALLERYUNAVAILABLE";
+                response.StatusCode = "502";
                 return response;
             }
             catch (Exception e)

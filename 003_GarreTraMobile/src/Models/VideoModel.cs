@@ -26,10 +26,10 @@ namespace GarreTra.Mobile.Models
         public string Username { get; set; }
 
         [JsonProperty("latitude")]
-        public long Latitude { get; set; }
+        public double Latitude { get; set; }
 
         [JsonProperty("longitude")]
-        public long Longitude { get; set; }
+        public double Longitude { get; set; }
 
         [JsonProperty("place")]
         public string Place { get; set; }

@@ -20,7 +20,7 @@ namespace GarreTra.Mobile.Services
         {
             var streamResponse = await response.Content?.ReadAsStreamAsync();
 
-            if (streamResponse == null || streamResponse.CanSeek)
+            if (streamResponse == null || !streamResponse.CanRead)
                 return null;
 
             BaseModel<T> contentResponse = await DeserializeJsonFromStream<BaseModel<T>>(streamResponse, serializer);

@@ -251,8 +251,9 @@ namespace GarreTra.Mobile.ViewModels
         private bool shouldLoadMore = true;
 
         /// <summary>
-        /// Each execution moves the offset forward by one page before loading. Example: start 0,
-        /// limit 20 gives start 20, then 40. A new command is built on every property read.
+        /// Each execution loads the page after the offset, which moves forward only once that page
+        /// arrives. Example: start 0, limit 20 gives start 20, then 40. A new command is built on
+        /// every property read.
         /// </summary>
         public AsyncCommand LoadMoreVideos
         {
@@ -262,8 +263,7 @@ namespace GarreTra.Mobile.ViewModels
                 // page.
                 if (shouldLoadMore && !IsBusy)
                 {
-                    start += limit;
-                    await LoadVideos(start, limit);
+                    await LoadVideos(start + limit, limit);
                 }
             });
         }
@@ -296,7 +296,7 @@ namespace GarreTra.Mobile.ViewModels
                             retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
                         .Process(async () => Device.RuntimePlatform == "iOS" ? await _pushService.Register("IOS", token, endpointarn) : await _pushService.Register("Android", token, endpointarn));
                     Response = ct;
-                    if (temp.Data != null)
+                    if (temp?.Data != null)
                         await SecureStorage.SetAsync("EndPointArn", temp.Data.EndpointArn);
 
                 }
@@ -401,6 +401,7 @@ namespace GarreTra.Mobile.ViewModels
                 // transport error.
                 if (baseModel?.Data != null)
                 {
+                    this.start = start;
                     // The first page creates the collection and leaves shouldLoadMore unchanged.
                     // Later pages append and compare the count with TotalCount. Example: 40 loaded
                     // of TotalCount 40 sets shouldLoadMore to false.

@@ -125,6 +125,7 @@ namespace GarreTra.Mobile.ViewModels
 
         private void SearchFailed(Exception obj)
         {
+            IsBusy = false;
             Microsoft.AppCenter.Crashes.Crashes.TrackError(obj);
         }
 
@@ -191,13 +192,20 @@ namespace GarreTra.Mobile.ViewModels
 
                 video.Place = SelectedItem.Description.ToString();
                 IsBusy = true;
-                var det = await PlacesSearch.Places.GetPlace(SelectedItem.Place_ID, "YOUR_GOOGLE_PLACES_API_KEY");
-                IsBusy = false;
-                if (det != null)
+                try
                 {
-                    // The cast to long drops the fractional part. Example: 51.75 becomes 51.
-                    video.Latitude = (long)det.Latitude;
-                    video.Longitude = (long)det.Longitude;
+                    var det = await PlacesSearch.Places.GetPlace(SelectedItem.Place_ID, "YOUR_GOOGLE_PLACES_API_KEY");
+                    IsBusy = false;
+                    if (det != null)
+                    {
+                        video.Latitude = det.Latitude;
+                        video.Longitude = det.Longitude;
+                    }
+                }
+                catch (Exception e)
+                {
+                    // A failed lookup keeps the name and leaves the coordinates unchanged.
+                    SearchFailed(e);
                 }
 
                 await _navigationService.GoBackAsync();

@@ -13,6 +13,7 @@ namespace GarreTra.Mobile.Views
     public partial class SearchLocation : ContentPage
     {
         private IDisposable sub;
+        private IObservable<string> searches;
 
         public SearchLocation()
         {
@@ -26,13 +27,18 @@ namespace GarreTra.Mobile.Views
 
             // Emits only after 750 ms with no typing; trimming before DistinctUntilChanged means
             // "paris " after "paris" searches nothing new, and blank text is never searched.
-            sub = eventHandler
+            searches = eventHandler
                 .Throttle(TimeSpan.FromMilliseconds(750), RxApp.TaskpoolScheduler)
                 .Select(x => x.NewTextValue.Trim())
                 .DistinctUntilChanged()
                 .Where(x => !string.IsNullOrWhiteSpace(x))
-                .ObserveOn(RxApp.TaskpoolScheduler)
-                .Subscribe(TextChanged);
+                .ObserveOn(RxApp.TaskpoolScheduler);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            sub = searches.Subscribe(TextChanged);
         }
 
         private void TextChanged(string obj)
@@ -48,7 +54,7 @@ namespace GarreTra.Mobile.Views
         {
             base.OnDisappearing();
             // Disposing removes the TextChanged handler added by FromEvent, so hidden pages stop
-            // searching.
+            // searching until they appear again.
             sub.Dispose();
         }
     }

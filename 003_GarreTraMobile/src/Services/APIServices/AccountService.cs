@@ -44,7 +44,7 @@ namespace GarreTra.Mobile.Services.APIServices
 
         public Task<BaseModel<bool>> UsernameAvailability(string username)
         {
-            string url = _baseUrl + "User/availability?username=" + username;
+            string url = _baseUrl + "User/availability?username=" + System.Uri.EscapeDataString(username);
             return _requestProvider.GetAsync<bool>(url);
         }
 

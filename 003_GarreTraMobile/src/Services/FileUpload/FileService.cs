@@ -71,10 +71,10 @@ namespace GarreTra.Mobile.Services.FileUpload
                         client.Headers.Add(header.Key, header.Value);
                     }
 
-                    client.UploadDataAsync(new Uri(uploadUrl), "PUT", File.ReadAllBytes(filePath));
-
                     client.UploadProgressChanged += (sender, e) => UploadProgressChanged?.Invoke(filePath, e);
                     client.UploadDataCompleted += (sender, e) => UploadDataCompleted?.Invoke(filePath, e);
+
+                    client.UploadDataAsync(new Uri(uploadUrl), "PUT", File.ReadAllBytes(filePath));
                 }
             }
             catch (WebException we)

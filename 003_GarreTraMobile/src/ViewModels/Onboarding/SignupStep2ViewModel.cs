@@ -55,9 +55,9 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
             if (parameters.ContainsKey("Nationality"))
             {
                 Nationality = (CountryModel)parameters["Nationality"];
-                // Nationality is dereferenced directly, so a null value under this key throws
-                // here.
-                UserData.CountryId = Nationality.Id;
+                // Step 1 may pass no nationality; the country is then left unset.
+                if (Nationality != null)
+                    UserData.CountryId = Nationality.Id;
             }
         }
         private bool isValid;
@@ -191,11 +191,12 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
                             if (imageResult?.Data != null)
                             {                               
                                 upload = imageResult.Data;
-                                // The upload is started before the handlers below are attached.
-                                _fileService.UploadFile(upload.Url.AbsoluteUri, image.Data.Path, upload.Headers);
-                                // Handlers are added on every photo pick and never removed, so
-                                // earlier ones stay attached to the shared file service.
-                                _fileService.UploadDataCompleted += (sender, e) =>
+                                // The previous pick's handlers are replaced by this pick's, which
+                                // are attached before the upload starts.
+                                _fileService.UploadDataCompleted -= uploadCompleted;
+                                _fileService.UploadProgressChanged -= uploadProgressChanged;
+                                _fileService.UploadError -= _fileService_UploadError;
+                                _fileService.UploadDataCompleted += uploadCompleted = (sender, e) =>
                                 {
                                     var x = sender as string;
                                     // Events report the local path as sender; only the photo
@@ -204,11 +205,13 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
                                     if (ProfilePicture == x)
                                     {
                                         ProfilePicture = upload.DownloadUrl.AbsoluteUri;
+                                        // Step 3 holds the same UserData when Next came first.
+                                        UserData.ProfilePicture = ProfilePicture;
                                         RaisePropertyChanged(nameof(ProfilePicture));
                                         _userDialogs.HideLoading();
                                     }
                                 };
-                                _fileService.UploadProgressChanged += (sender, e) =>
+                                _fileService.UploadProgressChanged += uploadProgressChanged = (sender, e) =>
                                 {
                                     var x = sender as string;
                                     if (ProfilePicture == x)
@@ -217,6 +220,7 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
                                     }
                                 };
                                 _fileService.UploadError += _fileService_UploadError;
+                                _fileService.UploadFile(upload.Url.AbsoluteUri, image.Data.Path, upload.Headers);
                             }
                             else if (imageResult != null)
                                 await _pageDialogService.DisplayAlertAsync(AppResources.error, imageResult.Message, AppResources.ok);
@@ -225,6 +229,9 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
                 });
             }
         }
+        EventHandler<System.Net.UploadDataCompletedEventArgs> uploadCompleted;
+        EventHandler<System.Net.UploadProgressChangedEventArgs> uploadProgressChanged;
+
         /// <summary>
         /// Shows upload errors only for the photo currently displayed, matched by local path.
         /// </summary>
@@ -251,8 +258,8 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
                         UserData.Email = Email;
                         UserData.Mobile = Mobile;
                         // ProfilePicture holds the download URL only once the upload completed;
-                        // before that it is still the local path.
-                        UserData.ProfilePicture = ProfilePicture;
+                        // before that it is still the local path, which is not sent.
+                        UserData.ProfilePicture = ProfilePicture?.StartsWith("http") == true ? ProfilePicture : null;
                         NavigationParameters nav = new NavigationParameters
                         {
                             { "UserData", UserData }

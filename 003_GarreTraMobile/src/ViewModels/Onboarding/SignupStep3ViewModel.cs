@@ -45,7 +45,13 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
         public string Password
         {
             get { return password; }
-            set { SetProperty(ref password, value); }
+            set
+            {
+                SetProperty(ref password, value);
+                // A confirmation already typed is checked again against the new password.
+                if (ConfirmPassword != null)
+                    PasswordError = ConfirmPassword != value;
+            }
         }
 
         public bool PasswordError

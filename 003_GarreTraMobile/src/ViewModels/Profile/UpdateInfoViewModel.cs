@@ -162,13 +162,12 @@ namespace GarreTra.Mobile.ViewModels.Profile
                     if (baseModel?.Data != null)
                     {
                         upload = baseModel.Data;
-                        // Uploading starts before the handlers are attached, so an event raised
-                        // before they are added is not seen.
-                        _fileService.UploadFile(upload.Url.AbsoluteUri, image.Data.Path, upload.Headers);
-                        // Handlers are added on every picture change and never removed, so earlier
-                        // ones stay attached; the sender-path check limits them to the current
-                        // upload.
-                        _fileService.UploadDataCompleted += (sender, e) => {
+                        // The previous picture's handlers are replaced by this one's, which are
+                        // attached before the upload starts.
+                        _fileService.UploadDataCompleted -= uploadCompleted;
+                        _fileService.UploadProgressChanged -= uploadProgressChanged;
+                        _fileService.UploadError -= _fileService_UploadError;
+                        _fileService.UploadDataCompleted += uploadCompleted = (sender, e) => {
                             var s = sender as string;
                             // Events carry the local path as sender; matching it against
                             // ProfilePicture ignores events from an earlier pick that has since
@@ -180,23 +179,28 @@ namespace GarreTra.Mobile.ViewModels.Profile
                                 _userDialogs.HideLoading();
                             }
                         };
-                        _fileService.UploadProgressChanged += (sender, e) => {
+                        _fileService.UploadProgressChanged += uploadProgressChanged = (sender, e) => {
                             var s = sender as string;
                             if (ProfilePicture == s)
                             {
                             }
                         };
                         _fileService.UploadError += _fileService_UploadError;
+                        _fileService.UploadFile(upload.Url.AbsoluteUri, image.Data.Path, upload.Headers);
                     }
 
                     else
                     {
+                        _userDialogs.HideLoading();
                         if (baseModel != null)
                             await _pageDialogService.DisplayAlertAsync(AppResources.error, baseModel.Message, AppResources.ok);
                     }
                 }
             }
         });
+
+        EventHandler<System.Net.UploadDataCompletedEventArgs> uploadCompleted;
+        EventHandler<System.Net.UploadProgressChangedEventArgs> uploadProgressChanged;
 
         /// <summary>
         /// The alert task is not awaited, so this handler returns before the dialog closes.
@@ -205,14 +209,16 @@ namespace GarreTra.Mobile.ViewModels.Profile
         {
             var s = sender as string;
             if (ProfilePicture == s)
+            {
+                _userDialogs.HideLoading();
                 _pageDialogService.DisplayAlertAsync(AppResources.error, e.LocalizedMessage, AppResources.ok);
+            }
         }
 
         public DelegateCommand ClearDateCommand => new DelegateCommand(() =>
         {
-            // Resets to today minus 13 years, a different value from the 2007 default set in the
-            // constructor.
-            DOB = System.DateTime.Now.AddYears(-13);
+            // Resets to the latest date the picker allows, the default set in the constructor.
+            DOB = MaxDate;
         });
 
         public DelegateCommand SaveCommand => new DelegateCommand(async () =>

@@ -120,6 +120,11 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 await _pageDialogService.DisplayAlertAsync("Error", "Please enter the additional info", "OK");
                 return;
             }
+            if (SelectedReason == null)
+            {
+                await _pageDialogService.DisplayAlertAsync(AppResources.error, AppResources.requiredfield, AppResources.ok);
+                return;
+            }
 
             _userDiaog.ShowLoading("Sending the Report");
             var (response, errorResponse) = await new HttpTaskHandler()

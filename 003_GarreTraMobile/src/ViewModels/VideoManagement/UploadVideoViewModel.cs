@@ -193,10 +193,12 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                     // may already have been read.
                     var stream=img.Stream(CancellationToken.None).Result;
 
-                    var fs = File.Create(path);
-                    stream.Seek(0,SeekOrigin.Begin);
-                    stream.CopyTo(fs);
-                    fs.Close();
+                    using (var fs = File.Create(path))
+                    {
+                        stream.Seek(0,SeekOrigin.Begin);
+                        stream.CopyTo(fs);
+                        fs.Close();
+                    }
 
                     await _fileService.UploadFile(response.Data.Url.AbsoluteUri, path,response.Data.Headers, null);
 
@@ -308,7 +310,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                         }, x => pro.ProgressChanged += x, x => pro.ProgressChanged -= x);
 
                     // Only a value followed by 200 ms of quiet passes; each new upload attempt
-                    // replaces sub without disposing the earlier subscription.
+                    // disposes the earlier subscription before replacing sub.
+                    sub?.Dispose();
                     sub=progressevents.Throttle(TimeSpan.FromMilliseconds(200),RxApp.MainThreadScheduler).Select(x=>x).ObserveOn(RxApp.TaskpoolScheduler)
                         .Subscribe(ProgressUpadted);
                 
@@ -332,6 +335,9 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                     Crashes.TrackError(e);
                     VideoUploadProgress = 0;
                     IsBusy=false;
+                    // A cancelled upload has left this page; nothing is offered again.
+                    if (ct.IsCancellationRequested)
+                        return;
 
                     var val = await _pageDialogService.DisplayAlertAsync(AppResources.error, "Video upload was unsuccessful, this might be due to Internet Connectivity Issue, Do you want to retry?",
                         AppResources.retry, AppResources.cancel);

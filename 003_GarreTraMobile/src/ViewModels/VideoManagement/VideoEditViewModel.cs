@@ -114,7 +114,17 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             ls.Show();
             
             
-            var metadata=await CrossVideoHelpers.Current.GetVideoMetaData(path);
+            MetaData metadata;
+            try
+            {
+                metadata=await CrossVideoHelpers.Current.GetVideoMetaData(path);
+            }
+            catch (Exception)
+            {
+                ls.Hide();
+                await _pageDialogService.DisplayAlertAsync("Error","Can't process this video","Ok");
+                return;
+            }
 
             int requiredWidth = metadata.VideoWidth;
             int requiredHeight = metadata.VideoHeight;
@@ -162,15 +172,16 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             var destination= System.IO.Path.Combine(FileSystem.CacheDirectory, System.IO.Path.GetFileNameWithoutExtension(Path) + ".mp4");
 
             var progress = new Progress<float>();
-            // Throttled to 100 ms and moved to the main thread before it updates the dialog
-            // percentage.
+            // Sampled every 100 ms and moved to the main thread before it updates the dialog
+            // percentage; a previous run's subscription is disposed first.
+            sub?.Dispose();
             sub = Observable.FromEvent<EventHandler<float>, float>(
                 eventhandler =>
                 {
 
                     EventHandler<float> handler = (sender, e) => eventhandler.Invoke(e);
                     return handler;
-                }, x => progress.ProgressChanged += x, x => progress.ProgressChanged -= x).Throttle(TimeSpan.FromMilliseconds(100),RxApp.TaskpoolScheduler).ObserveOn(RxApp.MainThreadScheduler)
+                }, x => progress.ProgressChanged += x, x => progress.ProgressChanged -= x).Sample(TimeSpan.FromMilliseconds(100),RxApp.TaskpoolScheduler).ObserveOn(RxApp.MainThreadScheduler)
             .Subscribe(ProgressUpadted);
 
             
@@ -181,7 +192,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 await CrossMediaManager.Current.Stop();
                 CrossMediaManager.Current.Queue?.Clear();
                 await CrossVideoHelpers.Current.Trim(path, destination, start, end, ct.Token, progress,videoOption,audioOptions);
-                // Set directly because the throttled stream may drop the final report of 1.
+                // Set directly because the sampled stream may drop the final report of 1.
                 ls.PercentComplete = 100;
                 ls.Hide();
                 var navparam = new NavigationParameters

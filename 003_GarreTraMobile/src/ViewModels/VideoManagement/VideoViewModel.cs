@@ -272,7 +272,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 WebClient webclient = new WebClient();
                 webclient.DownloadFileCompleted += new AsyncCompletedEventHandler(Webclient_DownloadFileCompleted);
                 webclient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(Webclient_DownloadProgressChanged);
-                webclient.DownloadFileAsync(new Uri(urlToUse), dest);
+                webclient.DownloadFileAsync(new Uri(urlToUse), dest, Video);
             }
         }, onException: SaveVideoException);
 
@@ -283,16 +283,17 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
 
         /// <summary>
         /// Runs after the download ends. dest is read from a field, so it points to the most recent
-        /// download started.
+        /// download started; the shared link is the downloaded video's.
         /// </summary>
         private async void Webclient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            (sender as WebClient)?.Dispose();
             progress?.Hide();
             if(e.Error == null)
             {
                 var baseShareUrl = BaseFactory.GetBaseShareUri();
                 var shareFile = new ShareFile(dest);
-                var shareItem = new ShareFileRequest(string.Format($"Checkout this video at GarreTra, {baseShareUrl}" + Video.TinyUrl), shareFile);
+                var shareItem = new ShareFileRequest(string.Format($"Checkout this video at GarreTra, {baseShareUrl}" + ((VideoModel)e.UserState).TinyUrl), shareFile);
                 await Share.RequestAsync(shareItem);
                 SharePopup = false;
             }
@@ -307,6 +308,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
         {
             Console.WriteLine(obj);
             progress.Hide();
+            _pageDialogService.DisplayAlertAsync(AppResources.error, "Failed to Download and Save the File, Try Again!", AppResources.ok);
         }
 
         public AsyncCommand<VideoModel> ShareCommand => new AsyncCommand<VideoModel>(async (x) => 
@@ -390,13 +392,15 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                     start = 0;
                     limit = 0;
                     List<VideoModel> videoListsingle = new List<VideoModel>();
-                    // This writes the backing field directly, so Video's setter does not run and
-                    // ShouldShowShare and ShouldShowReport are not raised here.
+                    // This writes the backing field directly, so Video's setter does not run;
+                    // ShouldShowShare and ShouldShowReport are raised here instead.
                     if (parameters.TryGetValue("Video", out video))
                     {
                         videoListsingle.Add(video);
                         VideoList = videoListsingle;
                         RaisePropertyChanged(nameof(Video));
+                        RaisePropertyChanged(nameof(ShouldShowShare));
+                        RaisePropertyChanged(nameof(ShouldShowReport));
                     }
                 }
                 else if (mode == "user")
@@ -410,6 +414,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                         videoListsingle.Add(video);
                         VideoList = videoListsingle;
                         RaisePropertyChanged(nameof(Video));
+                        RaisePropertyChanged(nameof(ShouldShowShare));
+                        RaisePropertyChanged(nameof(ShouldShowReport));
                     }
                 }
                 else if (mode == "deeplink")
@@ -418,17 +424,22 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                     {
                         List<VideoModel> videoListsingle = new List<VideoModel>();
                         _userDialogs.ShowLoading();
-                        var linkResponse = await _videoService.FetchWithTinyUrl(link);
+                        var (linkResponse, error) = await new HttpTaskHandler()
+                                                    .SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, false, true))
+                                                    .Process(() => _videoService.FetchWithTinyUrl(link));
+                        Response = error;
                         _userDialogs.HideLoading();
                         
                         if (linkResponse != null && linkResponse.Data != null)
                         {
-                            // This assignment bypasses the Video setter, so only the Video
-                            // property change is raised.
+                            // This assignment bypasses the Video setter, so its property
+                            // changes are raised here.
                             video = linkResponse.Data;
                             videoListsingle.Add(video);
                             VideoList = videoListsingle;
                             RaisePropertyChanged(nameof(Video));
+                            RaisePropertyChanged(nameof(ShouldShowShare));
+                            RaisePropertyChanged(nameof(ShouldShowReport));
                         }
                         else
                         {

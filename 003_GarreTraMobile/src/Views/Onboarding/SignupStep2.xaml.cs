@@ -13,6 +13,7 @@ namespace GarreTra.Mobile.Views.Onboarding
     public partial class SignupStep2 : ContentPage
     {
         IDisposable sub;
+        IObservable<string> usernames;
         public SignupStep2()
         {
             InitializeComponent();
@@ -23,13 +24,18 @@ namespace GarreTra.Mobile.Views.Onboarding
             // Waits 750 ms after the last keystroke, trims, drops repeats of the previous value
             // and blank text, so the username check runs only for a settled, changed, non-blank
             // name.
-            sub = textChangedStream
+            usernames = textChangedStream
                 .Throttle(TimeSpan.FromMilliseconds(750), RxApp.TaskpoolScheduler)
                 .Select(x => x.NewTextValue.Trim())
                 .DistinctUntilChanged()
                 .Where(x => !string.IsNullOrWhiteSpace(x))
-                .ObserveOn(RxApp.TaskpoolScheduler)
-                .Subscribe(TextChanged);
+                .ObserveOn(RxApp.TaskpoolScheduler);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            sub = usernames.Subscribe(TextChanged);
         }
 
         void TextChanged(string obj)
@@ -42,8 +48,7 @@ namespace GarreTra.Mobile.Views.Onboarding
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // The subscription is created once in the constructor, so after this the check stays
-            // off if the page reappears.
+            // The check is subscribed again when the page reappears.
             sub.Dispose();
         }
     }

@@ -19,9 +19,6 @@ namespace GarreTra.Mobile.Views.VideoManagement
         {
             InitializeComponent();
 
-            CrossMediaManager.Current.StateChanged += Current_StateChanged;
-            CrossMediaManager.Current.PositionChanged += Current_PositionChanged;
-
             var activator = Observable.FromEvent<EventHandler<CurrentItemChangedEventArgs>, CurrentItemChangedEventArgs>(
                 eventhandler => (object sender, CurrentItemChangedEventArgs e) => eventhandler(e),
                 x => videoView.CurrentItemChanged += x,
@@ -65,7 +62,7 @@ namespace GarreTra.Mobile.Views.VideoManagement
             {
                 // A zero position is skipped, so a stop or reload does not overwrite the reset
                 // progress.
-                if (e.Position == TimeSpan.Zero)
+                if (e.Position == TimeSpan.Zero || CrossMediaManager.Current.Duration == TimeSpan.Zero)
                     return;
 
                 var currentPosition = e.Position.TotalMilliseconds;
@@ -108,6 +105,13 @@ namespace GarreTra.Mobile.Views.VideoManagement
             }
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            CrossMediaManager.Current.StateChanged += Current_StateChanged;
+            CrossMediaManager.Current.PositionChanged += Current_PositionChanged;
+        }
+
         protected override async void OnDisappearing()
         {
             base.OnDisappearing();
@@ -116,8 +120,7 @@ namespace GarreTra.Mobile.Views.VideoManagement
             CrossMediaManager.Current.Queue.Clear();
             CrossMediaManager.Current.AutoPlay = false;
 
-            // Handlers are removed here but only added in the constructor, so a page shown again
-            // gets no player events.
+            // Handlers are added again when the page reappears.
             CrossMediaManager.Current.StateChanged -= Current_StateChanged;
             CrossMediaManager.Current.PositionChanged -= Current_PositionChanged;
         }
@@ -133,7 +136,7 @@ namespace GarreTra.Mobile.Views.VideoManagement
                 {
                     await CrossMediaManager.Current.Stop();
                     vm.VideoDuration = TimeSpan.Zero;
-                    vm.BoxViewWidth = 0;
+                    vm.VideoProgress = 0;
 
                     await CrossMediaManager.Current.Play(vm.Video.Video);
                 }
