@@ -412,13 +412,16 @@ namespace Norberex.VideoTrimmer.Forms
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => videoSeekBar.IsVisible = true);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        videoSeekBar.IsVisible = true;
 
-                    VideoSeekBarRectangle = new Rectangle(
-                        sliderTrimmerPosition + _sliderThickness,
-                        VideoSeekBarRectangle.Y,
-                        VideoSeekBarRectangle.Width,
-                        VideoSeekBarRectangle.Height);
+                        VideoSeekBarRectangle = new Rectangle(
+                            sliderTrimmerPosition + _sliderThickness,
+                            VideoSeekBarRectangle.Y,
+                            VideoSeekBarRectangle.Width,
+                            VideoSeekBarRectangle.Height);
+                    });
                 }
             }
         }
@@ -430,19 +433,18 @@ namespace Norberex.VideoTrimmer.Forms
             {
                 if (metaData != null)
                 {
-                    // This runs on a background task; clearing happens off the main thread while
-                    // adding is marshalled to it below.
-                    thumbnails?.Children?.Clear();
+                    // This runs on a background task; clearing is marshalled to the main thread like
+                    // the adds below, so it also removes adds still queued from an earlier run.
+                    Device.BeginInvokeOnMainThread(() => thumbnails?.Children?.Clear());
 
                     var ratio = (float)metaData.VideoWidth / metaData.VideoHeight;
                     var overallWidth = 0.0;
 
                     // Frames are laid side by side until they fill _maxValue, each with the
                     // video's aspect ratio at the strip height, and the last one is cut to the
-                    // remaining space. overallWidth only grows when a frame is returned, so if
-                    // GetFrame keeps returning null the loop asks for the same time again and
-                    // never ends.
-                    while (overallWidth < _maxValue)
+                    // remaining space. A time with no frame is skipped, and a strip with no
+                    // height gets no frames.
+                    while (overallWidth < _maxValue && SlideHeightRequest * ratio > 0)
                     {
                         var item = new
                         {
@@ -479,9 +481,9 @@ namespace Norberex.VideoTrimmer.Forms
                             // Children must be added on the main thread because the layout belongs
                             // to the UI.
                             Device.BeginInvokeOnMainThread(() => { thumbnails.Children.Add(item.img); });
-
-                            overallWidth += widthForThisVideo;
                         }
+
+                        overallWidth += widthForThisVideo;
                     }
                 }
             });
@@ -532,12 +534,14 @@ namespace Norberex.VideoTrimmer.Forms
                 // of selectable range.
                 _maxValue = width - _sliderThickness * 2 - 40;
                 // Any resize resets the selection to zero width at the left edge, because pixel
-                // positions from the old width no longer map to the same times.
+                // positions from the old width no longer map to the same times; Start, End and
+                // the trim event follow.
                 _videoWidth = 0;
                 _slideValue = 0;
 
                 UpdateRectangles();
                 SetupCalculationProperties();
+                UpdateTimeFrame();
 
                 // If thumbnails already exist they are stretched to the new width instead of being
                 // fetched again. Each gets an equal share, for example 336 / 6 = 56 px each.
@@ -578,6 +582,7 @@ namespace Norberex.VideoTrimmer.Forms
 
             if (newValue != null)
             {
+                control.thumbnails.Children.Clear();
                 await control.LoadVideoMetaData();
             }
         }
@@ -597,8 +602,8 @@ namespace Norberex.VideoTrimmer.Forms
             metaData = await CrossVideoHelpers.Current.GetVideoMetaData(Source as string);
             SetupCalculationProperties();
 
-            // Thumbnails are generated once per control. A later Source change keeps the existing
-            // frames as long as some are present.
+            // Thumbnails are generated once per Source: a Source change first clears the frames of
+            // the previous video (SourcePropertyChanged).
             if (thumbnails.Children.Count == 0)
             {
                 GenerateThumbnails();
@@ -937,12 +942,26 @@ namespace Norberex.VideoTrimmer.Forms
                 Console.WriteLine(propertyName);
 
                 // A change of the "Renderer" property is used as the appear and disappear signal.
-                // The first change while visible marks the control as shown, and the next one
-                // stops playback and unhooks the shared player events. Without that step, a
-                // detached control would keep reacting to the singleton player.
-                if (propertyName == "Renderer" && IsVisible && !_didAppear)
+                // The first change marks the control as shown and hooks the handlers (again, after
+                // a detach), and the next one stops playback and unhooks the shared player events.
+                // Without that step, a detached control would keep reacting to the singleton player.
+                if (propertyName == "Renderer" && !_didAppear)
                 {
                     _didAppear = true;
+
+                    // Unhooked first so the constructor's handlers are not added twice.
+                    CrossMediaManager.Current.PositionChanged -= Current_PositionChanged;
+                    CrossMediaManager.Current.StateChanged -= Current_StateChanged;
+                    videoTap.Tapped -= VideoTap_Tapped;
+                    leftPan.PanUpdated -= OnLeftPan;
+                    rightPan.PanUpdated -= OnRightPan;
+                    videoPan.PanUpdated -= OnVideoPan;
+                    CrossMediaManager.Current.PositionChanged += Current_PositionChanged;
+                    CrossMediaManager.Current.StateChanged += Current_StateChanged;
+                    videoTap.Tapped += VideoTap_Tapped;
+                    leftPan.PanUpdated += OnLeftPan;
+                    rightPan.PanUpdated += OnRightPan;
+                    videoPan.PanUpdated += OnVideoPan;
                 }
                 else if (propertyName == "Renderer" && _didAppear)
                 {

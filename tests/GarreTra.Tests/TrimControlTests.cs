@@ -7,6 +7,8 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using FFMpegCore;
+using MediaManager;
+using MediaManager.Player;
 using Norberex.VideoTrimmer;
 using Norberex.VideoTrimmer.Forms;
 using Xamarin.Forms;
@@ -111,6 +113,59 @@ namespace GarreTra.Tests
             Assert.NotEqual(viewModel.Start, viewModel.End);
         }
 
+        [Fact]
+        public async Task ResizingResetsTheReportedRange()
+        {
+            var (control, _) = await LoadedControl();
+            Pan(control, RightHandle, 100);
+            TrimPositionChangedEventArgs raised = null;
+            control.TrimPositionChanged += (s, e) => raised = e;
+
+            control.Layout(new Rectangle(0, 0, 300, 300));
+
+            Assert.Equal((TimeSpan.Zero, TimeSpan.Zero), (control.Start, control.End));
+            Assert.Equal(TimeSpan.Zero, raised.End);
+        }
+
+        [Fact]
+        public async Task HandlesWorkAgainWhenTheControlIsAttachedAgain()
+        {
+            var (control, msPerPx) = await LoadedControl();
+            Attach(control);
+            Detach(control);
+            Attach(control);
+
+            Pan(control, RightHandle, 100);
+
+            Assert.Equal(100 * msPerPx, control.End.TotalMilliseconds, 1.0);
+            Detach(control);
+        }
+
+        [Fact]
+        public async Task ControlAttachedWhileInvisibleStopsThePlayerWhenDetached()
+        {
+            var (control, _) = await LoadedControl();
+            control.IsVisible = false;
+            await CrossMediaManager.Current.Play();
+
+            Attach(control);
+            Detach(control);
+
+            Assert.Equal(MediaPlayerState.Stopped, CrossMediaManager.Current.State);
+        }
+
+        [Fact]
+        public async Task StripWithNoHeightGetsNoFrames()
+        {
+            var control = new TrimControl { Source = _clip.Value };
+            _controls.Add(control);
+
+            control.Layout(new Rectangle(0, 0, 400, 300));
+            await Task.Delay(3000);
+
+            Assert.Empty(Descendants(control).OfType<StackLayout>().Single().Children);
+        }
+
         // ---- the core: metadata and trimming through ffmpeg ----
 
         [Fact]
@@ -166,10 +221,14 @@ namespace GarreTra.Tests
         {
             foreach (var control in _controls)
             {
-                control.SetValue(Platform.RendererProperty, new EntryRenderer(null));
-                control.ClearValue(Platform.RendererProperty);
+                Attach(control);
+                Detach(control);
             }
         }
+
+        static void Attach(TrimControl control) => control.SetValue(Platform.RendererProperty, new EntryRenderer(null));
+
+        static void Detach(TrimControl control) => control.ClearValue(Platform.RendererProperty);
 
         async Task<(TrimControl control, double msPerPx)> LoadedControl(TimeSpan? maxVideoDuration = null)
         {
