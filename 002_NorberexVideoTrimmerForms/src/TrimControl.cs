@@ -167,6 +167,7 @@ namespace Norberex.VideoTrimmer.Forms
         Grid videoSeekBar;
         VideoView mediaElement;
         bool _didAppear = false;
+        bool _unhooked = false;
         StackLayout thumbnails;
 
 
@@ -949,19 +950,17 @@ namespace Norberex.VideoTrimmer.Forms
                 {
                     _didAppear = true;
 
-                    // Unhooked first so the constructor's handlers are not added twice.
-                    CrossMediaManager.Current.PositionChanged -= Current_PositionChanged;
-                    CrossMediaManager.Current.StateChanged -= Current_StateChanged;
-                    videoTap.Tapped -= VideoTap_Tapped;
-                    leftPan.PanUpdated -= OnLeftPan;
-                    rightPan.PanUpdated -= OnRightPan;
-                    videoPan.PanUpdated -= OnVideoPan;
-                    CrossMediaManager.Current.PositionChanged += Current_PositionChanged;
-                    CrossMediaManager.Current.StateChanged += Current_StateChanged;
-                    videoTap.Tapped += VideoTap_Tapped;
-                    leftPan.PanUpdated += OnLeftPan;
-                    rightPan.PanUpdated += OnRightPan;
-                    videoPan.PanUpdated += OnVideoPan;
+                    // The constructor hooked the handlers; only a teardown makes them needed again.
+                    if (_unhooked)
+                    {
+                        _unhooked = false;
+                        CrossMediaManager.Current.PositionChanged += Current_PositionChanged;
+                        CrossMediaManager.Current.StateChanged += Current_StateChanged;
+                        videoTap.Tapped += VideoTap_Tapped;
+                        leftPan.PanUpdated += OnLeftPan;
+                        rightPan.PanUpdated += OnRightPan;
+                        videoPan.PanUpdated += OnVideoPan;
+                    }
                 }
                 else if (propertyName == "Renderer" && _didAppear)
                 {
@@ -978,6 +977,7 @@ namespace Norberex.VideoTrimmer.Forms
                     leftPan.PanUpdated -= OnLeftPan;
                     rightPan.PanUpdated -= OnRightPan;
                     videoPan.PanUpdated -= OnVideoPan;
+                    _unhooked = true;
                 }
             }
             catch (Exception ex)
