@@ -7,6 +7,7 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using AndroidDevice;
+using GarreTra.Mobile.ViewModels;
 using GarreTra.Mobile.ViewModels.VideoManagement;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -89,6 +90,16 @@ namespace GarreTra.Tests
 
             Do("swipe down");
             Assert.True(Phone.WaitFor(() => Cards() == 20));
+
+            // A pull to refresh while the next page is loading shows the first page alone.
+            HomePageViewModel feed = null;
+            Phone.OnMain(() =>
+            {
+                feed = (HomePageViewModel)Platform.ShownPage.BindingContext;
+                _ = feed.LoadMoreVideos.ExecuteAsync();
+                feed.RefreshPage();
+            });
+            Assert.True(Phone.WaitFor(() => !feed.IsBusy && !feed.IsRefreshing && Cards() == 20));
         }
 
         [Fact]

@@ -79,6 +79,9 @@ namespace GarreTra.Mobile.ViewModels
         public override async void RefreshPage()
         {
             base.RefreshPage();
+            // A load still running ends first, so its page is not added to the refreshed list.
+            await _semaphoreSlim.WaitAsync();
+            _semaphoreSlim.Release();
             start = 0;
             limit = 20;
             shouldLoadMore = true;
