@@ -262,8 +262,7 @@ namespace GarreTra.Mobile.ViewModels
         {
             get => new AsyncCommand(async () =>
             {
-                // Skipped while a load is running, so the offset is not advanced twice for one
-                // page.
+                // Skipped while a load is running, so one page is not requested twice.
                 if (shouldLoadMore && !IsBusy)
                 {
                     await LoadVideos(start + limit, limit);
