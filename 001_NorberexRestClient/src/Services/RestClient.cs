@@ -48,8 +48,7 @@ namespace Norberex.RestClient.Services
             if (serializerSettings == null)
                 serializerSettings = _serializerSettings;
 
-            var request = new HttpRequestMessage(method, uri).SetHeaders(headers).SetContent(content, contentType, serializerSettings);
-            using (request)
+            using (var request = new HttpRequestMessage(method, uri).SetHeaders(headers).SetContent(content, contentType, serializerSettings))
             {
                 // ResponseHeadersRead completes once the headers arrive, so the caller reads the
                 // body later from the returned response; a client disposed on finish reads the
