@@ -136,8 +136,8 @@ namespace Norberex.VideoTrimmer.Forms
 
         public Color SliderIconColor
         {
-            get => (Color)GetValue(SliderIconProperty);
-            set => SetValue(SliderIconProperty, value);
+            get => (Color)GetValue(SliderIconColorProperty);
+            set => SetValue(SliderIconColorProperty, value);
         }
 
         public Color ThumbnailBackgroundColor
@@ -176,7 +176,7 @@ namespace Norberex.VideoTrimmer.Forms
         public static readonly BindableProperty EndProperty = BindableProperty.Create(nameof(End), typeof(TimeSpan), typeof(TrimControl), TimeSpan.Zero, BindingMode.TwoWay);
         public static readonly BindableProperty SlideHeightRequestProperty = BindableProperty.Create(nameof(SlideHeightRequest), typeof(double), typeof(TrimControl), null, BindingMode.TwoWay, propertyChanged: SlideHeightRequestChanged);
         public static readonly BindableProperty SliderColorProperty = BindableProperty.Create(nameof(SliderColor), typeof(Color), typeof(TrimControl), default(Color), BindingMode.TwoWay);
-        public static readonly BindableProperty SliderIconProperty = BindableProperty.Create(nameof(SliderIconColor), typeof(Color), typeof(TrimControl), default(Color), BindingMode.TwoWay);
+        public static readonly BindableProperty SliderIconColorProperty = BindableProperty.Create(nameof(SliderIconColor), typeof(Color), typeof(TrimControl), default(Color), BindingMode.TwoWay);
         public static readonly BindableProperty ThumbnailBackgroundColorProperty = BindableProperty.Create(nameof(ThumbnailBackgroundColor), typeof(Color), typeof(TrimControl), default(Color), BindingMode.TwoWay);
         /// <summary>
         /// The opacity is clamped to the 0 to 1 range, so values such as 1.5 become 1.
@@ -283,7 +283,7 @@ namespace Norberex.VideoTrimmer.Forms
             videoPan.PanUpdated += OnVideoPan;
             videoControl.GestureRecognizers.Add(videoPan);
 
-            var videoBar = new Grid
+            videoSeekBar = new Grid
             {
                 Children =
                 {
@@ -297,7 +297,6 @@ namespace Norberex.VideoTrimmer.Forms
                 }
             }
             .Bind(AbsoluteLayout.LayoutBoundsProperty, nameof(VideoSeekBarRectangle), source: this);
-            videoSeekBar = videoBar;
 
             leftSlider.Bind(AbsoluteLayout.LayoutBoundsProperty, nameof(LeftSliderRectangle), source: this);
             videoControl.Bind(AbsoluteLayout.LayoutBoundsProperty, nameof(VideoControlRectangle), source: this);
@@ -447,13 +446,8 @@ namespace Norberex.VideoTrimmer.Forms
                     // height gets no frames.
                     while (overallWidth < _maxValue && SlideHeightRequest * ratio > 0)
                     {
-                        var item = new
-                        {
-                            img = default(FFImageLoading.Forms.CachedImage),
-                        };
-
                         // A 16:9 video with a 60 px strip gives frames about 106.7 px wide.
-                        var widthForThisVideo = (double)(SlideHeightRequest * ratio);
+                        var widthForThisVideo = SlideHeightRequest * ratio;
 
                         if (overallWidth + widthForThisVideo > _maxValue)
                         {
@@ -474,14 +468,9 @@ namespace Norberex.VideoTrimmer.Forms
                                 DownsampleToViewSize = true,
                             };
 
-                            item = new
-                            {
-                                img
-                            };
-
                             // Children must be added on the main thread because the layout belongs
                             // to the UI.
-                            Device.BeginInvokeOnMainThread(() => { thumbnails.Children.Add(item.img); });
+                            Device.BeginInvokeOnMainThread(() => { thumbnails.Children.Add(img); });
                         }
 
                         overallWidth += widthForThisVideo;
@@ -665,7 +654,7 @@ namespace Norberex.VideoTrimmer.Forms
             // Every handle or selection move seeks the player to the new start so the frame on
             // screen matches the left handle.
             CrossMediaManager.Current.SeekTo(Start);
-            TrimPositionChangedFunction(Start, End);
+            OnTrimPositionChanged(Start, End);
         }
 
         double previousSlideValue;
@@ -784,11 +773,9 @@ namespace Norberex.VideoTrimmer.Forms
                 case GestureStatus.Running:
                     double updatedWidth = 0;
                     double minVideoWidth = 0;
-                    double availableRemainingWidth = 0;
-                    minVideoWidth = 0;
                     // The left handle can widen the selection only until its left edge reaches
                     // zero, which is the current right edge in pixels.
-                    availableRemainingWidth = _slideValue + _videoWidth;
+                    var availableRemainingWidth = _slideValue + _videoWidth;
 
                     if (Device.RuntimePlatform == Device.iOS)
                     {
@@ -929,7 +916,7 @@ namespace Norberex.VideoTrimmer.Forms
 
         public event EventHandler<TrimPositionChangedEventArgs> TrimPositionChanged;
 
-        void TrimPositionChangedFunction(TimeSpan start, TimeSpan end)
+        void OnTrimPositionChanged(TimeSpan start, TimeSpan end)
         {
             TrimPositionChanged?.Invoke(this, new TrimPositionChangedEventArgs() { Start = start, End = end });
         }
