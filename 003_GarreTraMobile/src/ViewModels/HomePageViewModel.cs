@@ -278,10 +278,7 @@ namespace GarreTra.Mobile.ViewModels
         {
             try
             {
-                var e = await SecureStorage.GetAsync("EndPointArn");
-              
-
-                var endpointarn = e;
+                var endpointarn = await SecureStorage.GetAsync("EndPointArn");
 
                 // Registration is requested when no token exists yet. If the token is still empty
                 // right after, the server call is skipped on this run.
@@ -291,15 +288,15 @@ namespace GarreTra.Mobile.ViewModels
                 var token = CrossPushNotification.Current.Token;
                 if (!string.IsNullOrWhiteSpace(token))
                 {
-                    var (temp, ct) =
+                    var (result, errorResponse) =
                          await new HttpTaskHandler()
                         .SetPolicy(policy: new
                             ExceptionPolicy(type: typeof(InternetException),
                             retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
                         .Process(async () => Device.RuntimePlatform == "iOS" ? await _pushService.Register("IOS", token, endpointarn) : await _pushService.Register("Android", token, endpointarn));
-                    Response = ct;
-                    if (temp?.Data != null)
-                        await SecureStorage.SetAsync("EndPointArn", temp.Data.EndpointArn);
+                    Response = errorResponse;
+                    if (result?.Data != null)
+                        await SecureStorage.SetAsync("EndPointArn", result.Data.EndpointArn);
 
                 }
 
@@ -322,13 +319,12 @@ namespace GarreTra.Mobile.ViewModels
         async Task CheckVersion(string platform)
         {
 
-            var (temp, ct) = await new HttpTaskHandler()
+            var (baseModel, errorResponse) = await new HttpTaskHandler()
              .SetPolicy(policy: new
                             ExceptionPolicy(type: typeof(InternetException),
                             retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
              .Process(async () => await _appService.GetLatestVersion(platform));
-            var baseModel = temp;
-            Response = ct;
+            Response = errorResponse;
             if (baseModel?.Data != null)
             {
                 AppData = baseModel.Data;
@@ -390,13 +386,12 @@ namespace GarreTra.Mobile.ViewModels
             {
                 IsBusy = true;
 
-                var (temp, ct) = await new HttpTaskHandler()
+                var (baseModel, errorResponse) = await new HttpTaskHandler()
                     .SetPolicy(policy: new
                             ExceptionPolicy(type: typeof(InternetException),
                             retryAction: RetryAction.No_Retry, showAlert: false, showAlertButton: true))
                     .Process(async () => await _videoService.ListHomeVideos(start, limit));
-                var baseModel = temp;
-                Response = ct;
+                Response = errorResponse;
 
                 // A null Data with a non-null model is shown as an error alert using the server
                 // message. A null model shows nothing here, because Response already carries the

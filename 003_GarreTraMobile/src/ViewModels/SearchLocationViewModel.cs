@@ -194,12 +194,12 @@ namespace GarreTra.Mobile.ViewModels
                 IsBusy = true;
                 try
                 {
-                    var det = await PlacesSearch.Places.GetPlace(SelectedItem.Place_ID, "YOUR_GOOGLE_PLACES_API_KEY");
+                    var place = await PlacesSearch.Places.GetPlace(SelectedItem.Place_ID, "YOUR_GOOGLE_PLACES_API_KEY");
                     IsBusy = false;
-                    if (det != null)
+                    if (place != null)
                     {
-                        video.Latitude = det.Latitude;
-                        video.Longitude = det.Longitude;
+                        video.Latitude = place.Latitude;
+                        video.Longitude = place.Longitude;
                     }
                 }
                 catch (Exception e)

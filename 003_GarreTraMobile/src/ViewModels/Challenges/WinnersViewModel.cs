@@ -92,18 +92,18 @@ namespace GarreTra.Mobile.ViewModels.Challenges
             if (result?.Data is not null)
             {
                 WinnersList = result.Data;
-                var List = new List<WinnerGroup>();
+                var winnerGroups = new List<WinnerGroup>();
                 var group = WinnersList.GroupBy(x => x.ChallengeId);
                 foreach (var item in group)
                 {
-                    var entityObjList = item.ToList();
-                    List.Add(
+                    var challengeWinners = item.ToList();
+                    winnerGroups.Add(
                     new WinnerGroup(
                         item?.FirstOrDefault()?.ChallengeTitle,
                         item?.FirstOrDefault()?.Timeline,
-                        entityObjList));
+                        challengeWinners));
                 }
-                WinnersGroup = List;
+                WinnersGroup = winnerGroups;
             }
             else if (result is not null)
             {

@@ -23,7 +23,7 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
         private readonly IPageDialogService _pageDialogService;
         IAccountService _accountService;
         private readonly IUserDialogs _userDialogs;
-        private readonly string _baseUrl;
+        private readonly string _forgotPasswordUrl;
         public LoginPageViewModel(INavigationService navigationService,IPageDialogService pageDialogService,
             IAccountService accountService, IUserDialogs userDialogs)
         {
@@ -33,7 +33,7 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
             _userDialogs = userDialogs;
             // Start with the password masked; ShowPasswordCommand flips this flag.
             IsPassword = true;
-            _baseUrl = BaseFactory.GetForgotPassword();
+            _forgotPasswordUrl = BaseFactory.GetForgotPassword();
         }
         private string username;
         public string Username

@@ -179,13 +179,11 @@ namespace GarreTra.Mobile.ViewModels.Onboarding
                         // back to this photo.
                         ProfilePicture = image.Data.Path;
                         RaisePropertyChanged(nameof(ProfilePicture));
-                        BaseModel<FileModel> imageResult = null;
                         if (!string.IsNullOrWhiteSpace(image.Data.Path))
                         {
-                            var (result, response) = await new HttpTaskHandler()
+                            var (imageResult, response) = await new HttpTaskHandler()
                                 .SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, true, false))
                                 .Process(() => _fileService.GetCdnSignedUrl(System.IO.Path.GetFileName(image.Data.Path)));
-                            imageResult = result;
                             Response = response;                            
                             _userDialogs.HideLoading();
                             if (imageResult?.Data != null)

@@ -138,8 +138,7 @@ namespace GarreTra.Mobile.ViewModels.Profile
         /// </summary>
         public DelegateCommand ChangePictureCommand => new DelegateCommand(async () =>
         {
-            var p = await _imagePicker.GetAPhotoAsync(null);
-            var image = p;
+            var image = await _imagePicker.GetAPhotoAsync(null);
             // Only status "100" with data counts as a picked photo; anything else does nothing,
             // and the loading dialog is not shown.
             if (image.Data != null && image.StatusCode == "100")
@@ -150,13 +149,9 @@ namespace GarreTra.Mobile.ViewModels.Profile
                 ProfilePicture = image.Data.Path;
                 RaisePropertyChanged("ProfilePicture");
 
-                BaseModel<FileModel> baseModel = null;
-
                 if (!string.IsNullOrWhiteSpace(image.Data.Path))
                 {
-                    var (m, message) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, true, false)).Process(() => _fileService.GetCdnSignedUrl(Path.GetFileName(image.Data.Path)));
-
-                    baseModel = m;
+                    var (baseModel, message) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, true, false)).Process(() => _fileService.GetCdnSignedUrl(Path.GetFileName(image.Data.Path)));
 
                     Response = message;
                     if (baseModel?.Data != null)

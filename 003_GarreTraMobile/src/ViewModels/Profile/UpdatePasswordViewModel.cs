@@ -66,19 +66,19 @@ namespace GarreTra.Mobile.ViewModels.Profile
             if (NewPassword == ConfirmPassword)
             {
                 _userDialog.ShowLoading();
-                var (bl, message) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, false)).Process(() => _myProfileService.ResetPassword(OldPassword, NewPassword));
+                var (result, message) = await new HttpTaskHandler().SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, false)).Process(() => _myProfileService.ResetPassword(OldPassword, NewPassword));
 
                 Response = message;
                 _userDialog.HideLoading();
                 // Success needs a body whose Data is true; a false result with a body shows its
                 // message, and a null body shows no alert beyond the handler's own.
-                if (bl != null && bl.Data)
+                if (result != null && result.Data)
                 {
-                    await _pageDialogService.DisplayAlertAsync(AppResources.successful, bl.Message, AppResources.ok);
+                    await _pageDialogService.DisplayAlertAsync(AppResources.successful, result.Message, AppResources.ok);
                     await _navigationService.GoBackAsync();
                 }
-                else if (bl != null)
-                    await _pageDialogService.DisplayAlertAsync(AppResources.error, bl.Message, AppResources.ok);
+                else if (result != null)
+                    await _pageDialogService.DisplayAlertAsync(AppResources.error, result.Message, AppResources.ok);
             }
             else
             {

@@ -23,7 +23,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
     public class ReportDialogViewModel : ViewModelBase
     {
         private INavigationService _navigationService;
-        private IUserDialogs _userDiaog;
+        private IUserDialogs _userDialogs;
         private IPageDialogService _pageDialogService;
         private IVideoService _videoService;
 
@@ -63,7 +63,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             IVideoService videoService)
         {
             _navigationService = navigationService;
-            _userDiaog = userDialogs;
+            _userDialogs = userDialogs;
             _pageDialogService = pageDialogService;
             _videoService = videoService;
             CloseCommand = new DelegateCommand(async () =>
@@ -126,12 +126,12 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 return;
             }
 
-            _userDiaog.ShowLoading("Sending the Report");
+            _userDialogs.ShowLoading("Sending the Report");
             var (response, errorResponse) = await new HttpTaskHandler()
                 .SetPolicy(new ExceptionPolicy(typeof(InternetException), RetryAction.No_Retry, false, true))
                 .Process(() => _videoService.FlagAVideo(SelectedVideo.Id, SelectedReason.Id, Comment));
             Response = errorResponse;
-            _userDiaog.HideLoading();
+            _userDialogs.HideLoading();
             if (response?.Data != null)
             {
                 await _pageDialogService.DisplayAlertAsync(AppResources.successful, response.Message, AppResources.ok);
@@ -139,7 +139,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 // one. This lets the video view use the flag for all of that user's items after
                 // the jump back.
                 SelectedVideo.IsUserFlagged = true;
-                var allList = VideoList.Where(@do => @do.UserId == SelectedVideo.UserId);
+                var allList = VideoList.Where(video => video.UserId == SelectedVideo.UserId);
                 foreach (var x in allList)
                 {
                     x.IsUserFlagged = true;

@@ -297,26 +297,21 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
 
                 try
                 {
-                    var pro = new Progress<float>();
+                    var progress = new Progress<float>();
 
                     // Wraps Progress<float>.ProgressChanged as an observable so updates can be
                     // throttled before reaching the UI.
                     var progressevents = Observable.FromEvent<EventHandler<float>, float>(
-                        eventhandler =>
-                        {
-
-                            EventHandler<float> handler = (sender, e) => eventhandler.Invoke(e);
-                            return handler;
-                        }, x => pro.ProgressChanged += x, x => pro.ProgressChanged -= x);
+                        eventhandler => (sender, e) => eventhandler(e), x => progress.ProgressChanged += x, x => progress.ProgressChanged -= x);
 
                     // Only a value followed by 200 ms of quiet passes; each new upload attempt
                     // disposes the earlier subscription before replacing sub.
                     sub?.Dispose();
-                    sub=progressevents.Throttle(TimeSpan.FromMilliseconds(200),RxApp.MainThreadScheduler).Select(x=>x).ObserveOn(RxApp.TaskpoolScheduler)
-                        .Subscribe(ProgressUpadted);
+                    sub=progressevents.Throttle(TimeSpan.FromMilliseconds(200),RxApp.MainThreadScheduler).ObserveOn(RxApp.TaskpoolScheduler)
+                        .Subscribe(ProgressUpdated);
                 
                     IsBusy =true;
-                    await _fileService.UploadFile(response.Data.Url.AbsoluteUri,filePath,response.Data.Headers,pro,ct.Token);
+                    await _fileService.UploadFile(response.Data.Url.AbsoluteUri,filePath,response.Data.Headers,progress,ct.Token);
                     IsBusy = false;
                     // Set directly because the throttled stream may drop the final report of 1.
                     VideoUploadProgress=1;
@@ -374,7 +369,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
         /// Scales progress to at most 90% until the upload completes; e.g. 0.5 shows as 0.45, and 1
         /// shows as full.
         /// </summary>
-        private void ProgressUpadted(float obj)
+        private void ProgressUpdated(float obj)
         {
             if (obj == 1)
                 VideoUploadProgress= obj;

@@ -30,7 +30,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
         private TimeSpan end=TimeSpan.Zero;
         private string path;
         private CancellationTokenSource ct;
-        private IProgressDialog ls;
+        private IProgressDialog progressDialog;
         private IDisposable sub;
 
         private TimeSpan maxDuration= TimeSpan.FromMinutes(2);// Default Max of 2 minutes video
@@ -103,7 +103,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             // A new source for each run so that cancelling an earlier run does not cancel this
             // one.
             ct=new CancellationTokenSource();
-            ls=_userDialogs.Progress(new ProgressDialogConfig
+            progressDialog=_userDialogs.Progress(new ProgressDialogConfig
             {
                 Title = "Processing your Video",
                 CancelText = "Cancel",
@@ -111,7 +111,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 OnCancel =VideoProcessCancel,
 
             });
-            ls.Show();
+            progressDialog.Show();
             
             
             MetaData metadata;
@@ -121,7 +121,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             }
             catch (Exception)
             {
-                ls.Hide();
+                progressDialog.Hide();
                 await _pageDialogService.DisplayAlertAsync("Error","Can't process this video","Ok");
                 return;
             }
@@ -176,13 +176,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             // percentage; a previous run's subscription is disposed first.
             sub?.Dispose();
             sub = Observable.FromEvent<EventHandler<float>, float>(
-                eventhandler =>
-                {
-
-                    EventHandler<float> handler = (sender, e) => eventhandler.Invoke(e);
-                    return handler;
-                }, x => progress.ProgressChanged += x, x => progress.ProgressChanged -= x).Sample(TimeSpan.FromMilliseconds(100),RxApp.TaskpoolScheduler).ObserveOn(RxApp.MainThreadScheduler)
-            .Subscribe(ProgressUpadted);
+                eventhandler => (sender, e) => eventhandler(e), x => progress.ProgressChanged += x, x => progress.ProgressChanged -= x).Sample(TimeSpan.FromMilliseconds(100),RxApp.TaskpoolScheduler).ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(ProgressUpdated);
 
             
 
@@ -193,8 +188,8 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
                 CrossMediaManager.Current.Queue?.Clear();
                 await CrossVideoHelpers.Current.Trim(path, destination, start, end, ct.Token, progress,videoOption,audioOptions);
                 // Set directly because the sampled stream may drop the final report of 1.
-                ls.PercentComplete = 100;
-                ls.Hide();
+                progressDialog.PercentComplete = 100;
+                progressDialog.Hide();
                 var navparam = new NavigationParameters
                 {
                     {"fileUrlToUpload", destination},
@@ -216,7 +211,7 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
             }
             catch (Exception e)
             {
-                ls.Hide();
+                progressDialog.Hide();
                 await _pageDialogService.DisplayAlertAsync("Error","Can't process this video","Ok");
             }
 
@@ -224,9 +219,9 @@ namespace GarreTra.Mobile.ViewModels.VideoManagement
 
         }
 
-        private void ProgressUpadted(float obj)
+        private void ProgressUpdated(float obj)
         {
-            ls.PercentComplete = (int) (obj * 100);
+            progressDialog.PercentComplete = (int) (obj * 100);
         }
         
         private void VideoProcessCancel()
