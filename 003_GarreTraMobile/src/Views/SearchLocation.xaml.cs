@@ -19,7 +19,7 @@ namespace GarreTra.Mobile.Views
         {
             InitializeComponent();
 
-            var eventHandler = Observable
+            var textChangedStream = Observable
                 .FromEvent<EventHandler<TextChangedEventArgs>, TextChangedEventArgs>(
                     eventhandler => (sender, e) => eventhandler(e),
                     x => SearchBar.TextChanged += x,
@@ -27,7 +27,7 @@ namespace GarreTra.Mobile.Views
 
             // Emits only after 750 ms with no typing; trimming before DistinctUntilChanged means
             // "paris " after "paris" searches nothing new, and blank text is never searched.
-            searches = eventHandler
+            searches = textChangedStream
                 .Throttle(TimeSpan.FromMilliseconds(750), RxApp.TaskpoolScheduler)
                 .Select(x => x.NewTextValue.Trim())
                 .DistinctUntilChanged()

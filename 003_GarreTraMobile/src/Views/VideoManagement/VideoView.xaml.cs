@@ -19,20 +19,20 @@ namespace GarreTra.Mobile.Views.VideoManagement
         {
             InitializeComponent();
 
-            var activator = Observable.FromEvent<EventHandler<CurrentItemChangedEventArgs>, CurrentItemChangedEventArgs>(
+            var currentItemChanges = Observable.FromEvent<EventHandler<CurrentItemChangedEventArgs>, CurrentItemChangedEventArgs>(
                 eventhandler => (object sender, CurrentItemChangedEventArgs e) => eventhandler(e),
                 x => videoView.CurrentItemChanged += x,
                 x => videoView.CurrentItemChanged -= x);
 
             // The 500 ms throttle means a fast run of swipes loads only the item the carousel
             // settles on. The subscription is never disposed.
-            var sub = activator.Throttle(TimeSpan.FromMilliseconds(500)).Subscribe(ChangeMedia);
+            currentItemChanges.Throttle(TimeSpan.FromMilliseconds(500)).Subscribe(ChangeMedia);
         }
 
         private void ChangeMedia(CurrentItemChangedEventArgs obj)
         {
             var vm = (VideoViewModel)BindingContext;
-            if (vm is null is false)
+            if (vm != null)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -69,9 +69,7 @@ namespace GarreTra.Mobile.Views.VideoManagement
                 // This maps elapsed time to bar width. For example, a 300 px bar and a 15,000 ms
                 // video give 0.02 px per ms, so 6,000 ms fills 120 px.
                 var pixelsPerMs = currentVideoViewModel.BoxViewWidth / CrossMediaManager.Current.Duration.TotalMilliseconds;
-                var boxViewValue = currentPosition * pixelsPerMs;
-
-                currentVideoViewModel.VideoProgress = boxViewValue;
+                currentVideoViewModel.VideoProgress = currentPosition * pixelsPerMs;
             }
         }
 
@@ -128,7 +126,7 @@ namespace GarreTra.Mobile.Views.VideoManagement
         private async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             var vm = (VideoViewModel)BindingContext;
-            if (vm is null is false)
+            if (vm != null)
             {
                 // Replay only acts while a video is playing. It restarts the bound video from the
                 // start.
