@@ -72,8 +72,8 @@ namespace GarreTra.Mobile.Helpers
         public static BindableProperty IsValidProperty =
         BindableProperty.Create("IsValid", typeof(bool), typeof(EmailEntryValidatorBehavior), true, BindingMode.TwoWay, null, (bindable, oldVal, newVal) =>
         {
-            var e = (EmailEntryValidatorBehavior)bindable;
-            e.UpdateValidation();
+            var behavior = (EmailEntryValidatorBehavior)bindable;
+            behavior.UpdateValidation();
         });
 
         public bool IsValid

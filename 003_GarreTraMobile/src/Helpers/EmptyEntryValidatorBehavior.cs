@@ -72,8 +72,8 @@ namespace GarreTra.Mobile.Helpers
         public static BindableProperty IsValidProperty =
         BindableProperty.Create("IsValid", typeof(bool), typeof(EmptyEntryValidatorBehavior), true, BindingMode.TwoWay, null, (bindable, oldVal, newVal) =>
         {
-            var e = (EmptyEntryValidatorBehavior)bindable;
-            e.UpdateValidation();
+            var behavior = (EmptyEntryValidatorBehavior)bindable;
+            behavior.UpdateValidation();
         });
 
         public bool IsValid

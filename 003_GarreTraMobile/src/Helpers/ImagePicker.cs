@@ -52,15 +52,13 @@ namespace GarreTra.Mobile.Helpers
                         {
                             // With a null maxFileSize the lifted comparison is false, so there is
                             // no limit. An oversized photo is still returned in Data.
-                            long s;
+                            long photoSize;
                             using (var stream = photo.GetStream())
-                                s = stream.Length;
-                            if (s > maxFileSize)
+                                photoSize = stream.Length;
+                            if (photoSize > maxFileSize)
                             {
                                 response.Data = photo;
                                 response.StatusCode = "101";
-                                response.Message = "Exceeds File Size";
-
                                 response.Message = Resources.AppResources.ExceedsFileSize;
                                 return response;
                             }
@@ -77,7 +75,6 @@ namespace GarreTra.Mobile.Helpers
                     }
 
                     response.Message = Resources.AppResources.CameraUnavailable;
-                    response.StatusCode = "CAMERAUNAVAILABLE";
                     response.StatusCode = "501";
                     return response;
                 }
@@ -104,7 +101,6 @@ namespace GarreTra.Mobile.Helpers
                 }
 
                 response.Message = Resources.AppResources.GalleryUnavailable;
-                response.StatusCode = "GALLERYUNAVAILABLE";
                 response.StatusCode = "502";
                 return response;
             }

@@ -75,8 +75,8 @@ namespace GarreTra.Mobile.Helpers
         public static BindableProperty IsValidProperty =
         BindableProperty.Create("IsValid", typeof(bool), typeof(MobileEntryValidatorBehavior), true, BindingMode.TwoWay, null, (bindable, oldVal, newVal) =>
         {
-            var e = (MobileEntryValidatorBehavior)bindable;
-            e.UpdateValidation();
+            var behavior = (MobileEntryValidatorBehavior)bindable;
+            behavior.UpdateValidation();
         });
 
         public bool IsValid

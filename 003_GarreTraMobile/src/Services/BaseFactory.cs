@@ -18,22 +18,19 @@ namespace GarreTra.Mobile.Services
         public static string GetApiKey()
         {
 
-            string secretKey = "YOUR_API_KEY";
-            return secretKey;
+            return "YOUR_API_KEY";
         }
 
         public static string GetBaseShareUri()
         {
 
-            string uri = "https://app.clipportal.example/v/";
-            return uri;
+            return "https://app.clipportal.example/v/";
         }
 
         public static string GetForgotPassword()
         {
 
-            string url = "https://clipportal.example/forgotpassword";
-            return url;
+            return "https://clipportal.example/forgotpassword";
         }
 
     }

@@ -8,42 +8,41 @@ namespace GarreTra.Mobile.Services
 {
     public class ResponseHandler
     {
-        public static async Task<BaseModel<T>> Handle<T>(HttpResponseMessage response, JsonSerializerSettings serializer)
+        public static async Task<BaseModel<T>> Handle<T>(HttpResponseMessage response, JsonSerializerSettings serializerSettings)
         {
-            var content = await GetResponseContent<T>(response, serializer);
+            var content = await GetResponseContent<T>(response, serializerSettings);
             if (content != null)
                 content.StatusCode = response.StatusCode.ToString();
             return content;
         }
 
-        public static async Task<BaseModel<T>> GetResponseContent<T>(HttpResponseMessage response, JsonSerializerSettings serializer)
+        public static async Task<BaseModel<T>> GetResponseContent<T>(HttpResponseMessage response, JsonSerializerSettings serializerSettings)
         {
             var streamResponse = await response.Content?.ReadAsStreamAsync();
 
             if (streamResponse == null || !streamResponse.CanRead)
                 return null;
 
-            BaseModel<T> contentResponse = await DeserializeJsonFromStream<BaseModel<T>>(streamResponse, serializer);
-            return contentResponse;
+            return await DeserializeJsonFromStream<BaseModel<T>>(streamResponse, serializerSettings);
         }
 
-        private static T DeserializeJsonFromString<T>(string json, JsonSerializerSettings serializer)
+        private static T DeserializeJsonFromString<T>(string json, JsonSerializerSettings serializerSettings)
         {
             if (string.IsNullOrWhiteSpace(json))
                 return default(T);
 
-            if (serializer == null)
+            if (serializerSettings == null)
             {
-                serializer = new JsonSerializerSettings
+                serializerSettings = new JsonSerializerSettings
                 {
                     DateTimeZoneHandling = DateTimeZoneHandling.Utc,
                     NullValueHandling = NullValueHandling.Ignore
                 };
             }
-            return JsonConvert.DeserializeObject<T>(json, serializer);
+            return JsonConvert.DeserializeObject<T>(json, serializerSettings);
         }
 
-        private static async Task<T> DeserializeJsonFromStream<T>(Stream stream, JsonSerializerSettings serializer)
+        private static async Task<T> DeserializeJsonFromStream<T>(Stream stream, JsonSerializerSettings serializerSettings)
         {
             if (stream == null || !stream.CanRead)
                 return default(T);
@@ -51,9 +50,8 @@ namespace GarreTra.Mobile.Services
             using (var sr = new StreamReader(stream))
             using (var jtr = new JsonTextReader(sr))
             {
-                var js = JsonSerializer.CreateDefault(serializer);
-                var searchResult = await Task.Run(() => js.Deserialize<T>(jtr));
-                return searchResult;
+                var js = JsonSerializer.CreateDefault(serializerSettings);
+                return await Task.Run(() => js.Deserialize<T>(jtr));
             }
         }
     }

@@ -15,7 +15,7 @@ namespace GarreTra.Mobile.Services.FileUpload
     public class UploadErrorEventArgs : EventArgs
     {
         public string LocalizedMessage { get; set; }
-        public Exception e { get; set; }
+        public Exception Exception { get; set; }
     }
 
     public class FileService : IFileService
@@ -80,19 +80,18 @@ namespace GarreTra.Mobile.Services.FileUpload
             catch (WebException we)
             {
                 Crashes.TrackError(we);
-                UploadError?.Invoke(filePath, new UploadErrorEventArgs() { e = we, LocalizedMessage = AppResources.uploadfailed });
+                UploadError?.Invoke(filePath, new UploadErrorEventArgs() { Exception = we, LocalizedMessage = AppResources.uploadfailed });
             }
             catch (Exception e)
             {
                 Crashes.TrackError(e);
-                UploadError?.Invoke(filePath, new UploadErrorEventArgs() { e = e, LocalizedMessage = AppResources.somethingwrong });
+                UploadError?.Invoke(filePath, new UploadErrorEventArgs() { Exception = e, LocalizedMessage = AppResources.somethingwrong });
             }
         }
 
         public Task UploadFile(string uploadUrl, string filePath, Dictionary<string, string> headers, IProgress<float> progress = null, CancellationToken token = default(CancellationToken))
         {
             var tcs = new TaskCompletionSource<bool>();
-            IProgress<float> pro = progress;
 
             try
             {
@@ -107,7 +106,7 @@ namespace GarreTra.Mobile.Services.FileUpload
  
                     var contentBytes = File.ReadAllBytes(filePath);
                     client.UploadProgressChanged += (sender, e) =>{
-                        pro?.Report((float)e.BytesSent / contentBytes.Length);
+                        progress?.Report((float)e.BytesSent / contentBytes.Length);
                     };
 
                     client.UploadDataCompleted += (sender, e) =>{
