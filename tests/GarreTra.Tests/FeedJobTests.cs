@@ -99,7 +99,8 @@ namespace GarreTra.Tests
                 _ = feed.LoadMoreVideos.ExecuteAsync();
                 feed.RefreshPage();
             });
-            Assert.True(Phone.WaitFor(() => !feed.IsBusy && !feed.IsRefreshing && Cards() == 20));
+            Assert.True(Phone.WaitFor(() => !feed.IsBusy && !feed.IsRefreshing && Cards() == 20),
+                $"busy {feed.IsBusy}, refreshing {feed.IsRefreshing}, {Cards()} cards after:\n{string.Join("\n", Phone.Log.TakeLast(20))}");
         }
 
         [Fact]
